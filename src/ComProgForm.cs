@@ -1,0 +1,5 @@
+namespace ComProg
+{
+    partial class ComProgForm : System.Windows.Forms.Form
+    {}
+}

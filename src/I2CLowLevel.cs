@@ -270,7 +270,7 @@ namespace ComProg
                     return "Send Data Byte: " + TXStr;
                 }
 
-                getStr = SendClock();
+                getStr = ComProgPinConfigForm.isSCK_TxD() ? SendClock() : I2CSendBit(j != 0, false);
                 if (getStr != null)
                 {
                     return "Send Data Byte: " + getStr;

@@ -82,9 +82,6 @@ namespace ComProg
 			// flag back to true.
 			if (I2C_SetStartAddress_)
 			{
-				// Bit 3 is cleared before the block bits go in, so the block number built below is
-				// the only thing in bits 3..1 for the 2048 case.
-				I2C_Command &= 0xF7;
 				temp = (int)EEPROM_Address_;
 				switch (ComProgExe.ChipEEPROMSize)//Lazy switch
 				{
@@ -172,7 +169,6 @@ namespace ComProg
 			byte I2C_Command = I2C_Address_;
 			if (I2C_SetStartAddress_)
 			{
-				I2C_Command &= 0xF7;
 				temp = (int)EEPROM_Address_;
 				switch (ComProgExe.ChipEEPROMSize)//Lazy switch
 				{

@@ -446,7 +446,7 @@ namespace ComProg
 			iToRead = ComProgForm.refComProgSerialPort.BytesToRead;
 
 			if( iToRead > Length_ ) iToRead = Length_;
-			ComProgForm.refComProgSerialPort.Read( InBuff1, 0, iToRead ); // from input buffer
+			if( iToRead > 0 ) ComProgForm.refComProgSerialPort.Read( InBuff1, 0, iToRead ); // from input buffer
 
 			//  write programming packet
 			iToRead = 0;

@@ -1,0 +1,350 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using ComProg;
+using Xunit;
+using Timer = System.Windows.Forms.Timer;
+
+namespace ComProg.Tests
+{
+    /// <summary>
+    /// The BootLoader AVR programmer against the stand-in's boot loader ( stubs/boot.c ). Every
+    /// test names its own chip ( id= ), so it starts from erased memory.
+    /// </summary>
+    public class BootTests
+    {
+        static string Mega8(int id) { return "boot:sig=0x1E9307,flash=8192,page=64,eeprom=512,fuses=2,lfuse=0xE4,hfuse=0xDA,twr=0,id=" + id; }
+        static string Mega168(int id) { return "boot:sig=0x1E9406,flash=16384,page=128,eeprom=512,fuses=3,lfuse=0xE2,hfuse=0xDD,efuse=0xF8,id=" + id; }
+
+        static string Open(string target)
+        {
+            Bench.Select("BootAVR");
+            string trace = Bench.OpenPort(target);
+            Assert.Contains("COM Port Open - Ok", trace);
+            return trace;
+        }
+
+        // Helper: presses a job's button, answers its file dialogs in turn ( null: Cancel ) and
+        // waits until no worker runs.
+        static string Job(string Handler_, params string[] Files_)
+        {
+            MethodInfo answer = typeof(Bench).GetMethod("AnswerFileDialog", BindingFlags.NonPublic | BindingFlags.Static);
+            FieldInfo worker = typeof(ComProgExe).GetField("ReadWriteVerifyTread_", BindingFlags.NonPublic | BindingFlags.Static);
+            int next = 0;
+            Timer timer = null;
+            Bench.Ui(() =>
+            {
+                timer = new Timer();
+                timer.Interval = 200;
+                timer.Tick += (s, e) =>
+                {
+                    Timer once = new Timer();
+                    once.Start();
+                    answer.Invoke(null, new object[] { next < Files_.Length ? Files_[next] : null, once });
+                    if (!once.Enabled) next++;
+                    once.Dispose();
+                };
+                timer.Start();
+            });
+            string trace = Bench.TraceOf(() =>
+            {
+                Bench.Call(Handler_);
+                while (!Bench.Ui(() => ComProgExe.StopFlag && !(worker.GetValue(null) is System.ComponentModel.BackgroundWorker w && w.IsBusy)))
+                {
+                    Thread.Sleep(50);
+                }
+            });
+            Bench.Ui(() => timer.Dispose());
+            return trace;
+        }
+
+        static byte[] Pattern(int n, int seed)
+        {
+            byte[] data = new byte[n];
+            new Random(seed).NextBytes(data);
+            return data;
+        }
+
+        static string BinFile(byte[] data)
+        {
+            string file = Bench.NewFile(".bin");
+            File.WriteAllBytes(file, data);
+            return file;
+        }
+
+        static byte[] ReadBack(string Handler_)
+        {
+            string file = Bench.NewFile(".bin");
+            Assert.Contains(" - Ok", Job(Handler_, file));
+            return File.ReadAllBytes(file);
+        }
+
+        static byte[] Padded(byte[] data, int size)
+        {
+            return data.Concat(Enumerable.Repeat((byte)0xFF, size - data.Length)).ToArray();
+        }
+
+        // Answers the next message box with its button Text_.
+        static void OnMessageBox(string Text_)
+        {
+            Bench.Ui(() =>
+            {
+                Timer timer = new Timer();
+                timer.Interval = 100;
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible).ToArray())
+                    {
+                        timer.Dispose();
+                        box.Controls.OfType<Button>().First(b => b.Text == Text_).PerformClick();
+                    }
+                };
+                timer.Start();
+            });
+        }
+
+        [Fact]
+        public void OpenPort_Connect_ReadFuseAndLock_ClosePort_Mega8()
+        {
+            Open(Mega8(1));
+            Assert.Equal(System.IO.Ports.Parity.Mark, ComProgForm.refComProgSerialPort.Parity);
+            Assert.Equal(System.IO.Ports.StopBits.Two, ComProgForm.refComProgSerialPort.StopBits);
+            string trace = Job("ReadFuseButton_MouseDown");
+            Assert.Contains("AVRboot: Ok, Connected Boot 1.0 ( Timeout 8% )", trace);
+            Assert.Contains("Chip Signature = 0x1E930700 ( ATmega8 )", trace);
+            Assert.Contains("Fuse = DAE4", trace);
+            Assert.Contains("Lock = FF", trace);
+            Assert.Contains("Boot Statistic: 4(0)", trace);
+            Bench.ClosePort();
+            Assert.Equal("Open Port", Bench.Ui(() => Bench.Field<Button>("ComPortOpenButton").Text));
+        }
+
+        [Fact]
+        public void ConfigurationBits_WriteFuse_ReadBack_Mega168()
+        {
+            Open(Mega168(2));
+            Assert.Contains("Fuse = F8DDE2", Job("ReadFuseButton_MouseDown"));
+            Bench.OnDialog<ChipConfiguration>(f =>
+            {
+                Bench.Control<CheckBox>(f, "Fuse0Bit0").Checked = true;
+                Bench.Control<CheckBox>(f, "Fuse1Bit0").Checked = false;
+                Bench.Click(f, "FuseSetButton_MouseDown");
+            });
+            Bench.Call("ConfigureFuseToolStripMenuItem_Click");
+            Bench.Ui(() => Bench.Field<ToolStripMenuItem>("WriteFuseEnableToolStripMenuItem").Checked = true);
+            Bench.Call("WriteFuseEnableToolStripMenuItem_Click");
+            Assert.Contains("Write Fuse - Ok", Job("WriteFuseButton_MouseDown"));
+            Assert.Contains("Fuse = F8DCE3", Job("ReadFuseButton_MouseDown"));
+        }
+
+        [Fact]
+        public void ChipLock_WriteLock_Mega8()
+        {
+            Open(Mega8(3));
+            Job("ReadFuseButton_MouseDown");
+            Bench.OnDialog<ChipLockForm>(f =>
+            {
+                Bench.Control<ComboBox>(f, "Box3").SelectedIndex = 2;   // BLB1 Mode 2
+                Bench.Click(f, "ChipLockSetButton_MouseDown");
+            });
+            Bench.Call("ChipLockToolStripMenuItem_Click");
+            Assert.Contains("Write Lock - Ok", Job("WriteLockButton_MouseDown"));
+            Assert.Contains("Lock = EF", Job("ReadFuseButton_MouseDown"));
+        }
+
+        [Fact]
+        public void ChipErase_ErasesPagesBelowTheBootArea_Mega8()
+        {
+            Open(Mega8(4));
+            byte[] before = ReadBack("ReadCodeButton_MouseDown");
+            Assert.Contains("Write Code - Ok", Job("WriteCodeButton_MouseDown", BinFile(Pattern(200, 4))));
+            string trace = Job("ChipEraseButton_MouseDown");
+            Assert.Contains("AVRboot: Erased Pages = 124", trace);
+            Assert.Contains("Chip Erase - Ok", trace);
+            byte[] after = ReadBack("ReadCodeButton_MouseDown");
+            Assert.Equal(Enumerable.Repeat((byte)0xFF, 7936), after.Take(7936));
+            Assert.Equal(before.Skip(7936), after.Skip(7936));
+            Assert.Contains(after.Skip(7936), b => b != 0xFF);
+        }
+
+        // WriteCodePage skips pages whose bytes are all 0xFF: a file of three pages, the second blank, gives
+        // the signature and lock reads of the connect and P, W, B, A for each page.
+        [Fact]
+        public void WriteCode_ReadCodeHexAndBin_BlankPagesSkipped_Mega168()
+        {
+            Open(Mega168(5) + ",twr=0");
+            byte[] data = Pattern(384, 5);
+            for (int i = 128; i < 256; i++) data[i] = 0xFF;
+            string trace = Job("WriteCodeButton_MouseDown", BinFile(data));
+            Assert.Contains("Write Code - Ok", trace);
+            Assert.Contains("Boot Statistic: 10 / 0", trace);
+            Assert.Equal(Padded(data, 16128), ReadBack("ReadCodeButton_MouseDown").Take(16128));
+            string hex = Bench.NewFile(".hex");
+            Assert.Contains("Read Code - Ok", Job("ReadCodeButton_MouseDown", hex));
+            Assert.Contains(":10000000" + BitConverter.ToString(data, 0, 16).Replace("-", ""), File.ReadAllText(hex));
+        }
+
+        // A page write only clears bits: without Page Auto Erase the second file lands on the
+        // first one, with it each page is erased first.
+        [Fact]
+        public void WriteCode_PageAutoErase_Mega8()
+        {
+            Open(Mega8(6));
+            byte[] first = Pattern(128, 6), second = Pattern(64, 7);
+            Job("WriteCodeButton_MouseDown", BinFile(first));
+            Job("WriteCodeButton_MouseDown", BinFile(second));
+            byte[] and = first.Select((b, i) => i < 64 ? (byte)(b & second[i]) : b).ToArray();
+            Assert.Equal(and, ReadBack("ReadCodeButton_MouseDown").Take(128));
+
+            ToolStripMenuItem autoErase = (ToolStripMenuItem)Bench.Ui(() => Bench.Field<ToolStripMenuItem>("ConfigurationToolStripMenu").DropDownItems.Find("AutoErase", false)[0]);
+            Bench.Ui(() => autoErase.PerformClick());
+            try
+            {
+                Assert.Contains("Write Code - Ok", Job("WriteCodeButton_MouseDown", BinFile(second)));
+                Assert.Equal(second.Concat(first.Skip(64)), ReadBack("ReadCodeButton_MouseDown").Take(128));
+            }
+            finally
+            {
+                Bench.Ui(() => autoErase.PerformClick());
+            }
+        }
+
+        [Fact]
+        public void PageInsideTheBootArea_IsRefusedAndNotSentAgain_Mega8()
+        {
+            Open(Mega8(7));
+            byte[] before = ReadBack("ReadCodeButton_MouseDown");
+            byte[] data = Enumerable.Repeat((byte)0xFF, 7940).ToArray();
+            data[7939] = 0x12;
+            int errors = AVRboot.GetErrorCounter();
+            string trace = Job("WriteCodeButton_MouseDown", BinFile(data));
+            Assert.Contains("Boot: Address Refused ( 7936 )", trace);
+            Assert.Contains("Command ( Write Code ) - Error", trace);
+            Assert.Equal(errors, AVRboot.GetErrorCounter());
+            Assert.Equal(before, ReadBack("ReadCodeButton_MouseDown"));
+        }
+
+        [Fact]
+        public void WriteEEPROM_ReadEEPROM_Mega8()
+        {
+            Open(Mega8(8));
+            byte[] data = Pattern(40, 8);
+            Assert.Contains("Write EEPROM - Ok", Job("WriteEEPROMButton_MouseDown", BinFile(data)));
+            Assert.Equal(Padded(data, 512), ReadBack("ReadEEPROMButton_MouseDown"));
+        }
+
+        [Fact]
+        public void WriteAuto_EraseWriteVerify_Mega168()
+        {
+            Open(Mega168(9));
+            Bench.OnDialog<WriteAllSetupForm>(f =>
+            {
+                Bench.Control<CheckBox>(f, "ChipEraseCheckBox").Checked = true;
+                Bench.Control<CheckBox>(f, "WriteCodeCheckBox").Checked = true;
+                Bench.Control<CheckBox>(f, "WriteEEPROMCheckBox").Checked = true;
+                Bench.Control<CheckBox>(f, "WriteFuseCheckBox").Checked = false;
+                Bench.Control<CheckBox>(f, "WriteLockCheckBox").Checked = false;
+                Bench.Control<CheckBox>(f, "VerifyAllCheckBox").Checked = true;
+                Bench.Click(f, "WriteAllFormButton_MouseDown");
+            });
+            Bench.Call("WriteAllToolStripMenuItem_Click");
+            Bench.Call("writeAllResetFilesToolStripMenuItem_Click");
+            byte[] code = Pattern(300, 9), eeprom = Pattern(16, 10);
+            string trace = Job("WriteAutoButton_MouseDown", BinFile(code), BinFile(eeprom));
+            Assert.Contains("Erased Pages = 126", trace);
+            Assert.Contains("Verify Code - Ok", trace);
+            Assert.Contains("Verify EEPROM - Ok", trace);
+            Assert.Contains("( Auto Mode ): Ok", trace);
+            Assert.DoesNotContain("Error", trace);
+        }
+
+        // Self Erase asks first; once erased the loader no longer starts and the application
+        // runs after reset: its text shows in Terminal Mode.
+        [Fact]
+        public void BootSelfErase_ThenTheApplicationRuns_TerminalMode()
+        {
+            Open(Mega8(10));
+            ToolStripItem selfErase = Bench.Ui(() => Bench.Field<ToolStripMenuItem>("ConfigurationToolStripMenu").DropDownItems.Find("SelfErase", false)[0]);
+            OnMessageBox("Cancel");
+            Assert.DoesNotContain("Self Erase", Bench.TraceOf(() => Bench.Ui(() => selfErase.PerformClick())));
+            OnMessageBox("OK");
+            string trace = Bench.TraceOf(() => Bench.Ui(() => selfErase.PerformClick()));
+            Assert.Contains("Boot Statistic: 3(0)", trace);
+            Assert.Contains("Boot Self Erase - Ok", trace);
+
+            string text = Bench.NewFile(".txt");
+            File.WriteAllText(text, "Application started\r\n");
+            Environment.SetEnvironmentVariable("COMPROG_TERMINAL", text);
+            ToolStripMenuItem terminal = Bench.Field<ToolStripMenuItem>("TerminalModeToolStripMenuItem");
+            try
+            {
+                Bench.Ui(() => terminal.Checked = true);
+                Open(Mega8(10));
+                Thread.Sleep(1500);
+                Assert.Contains("Application started", Bench.Trace);
+            }
+            finally
+            {
+                Bench.Ui(() => terminal.Checked = false);
+                Environment.SetEnvironmentVariable("COMPROG_TERMINAL", null);
+            }
+        }
+
+        // The loader starts only at the MODE level of the pin configuration; at the other level
+        // the application ignores the tune byte and each of the three connects waits 10 s.
+        [Fact]
+        public void ModeLineAtTheOtherLevel_NoLoader()
+        {
+            Open("boot:mode=1,id=11");
+            string trace = Job("ReadFuseButton_MouseDown");
+            Assert.Contains("AVRboot: Chip Connect ( Response ):", trace);
+            Assert.DoesNotContain("Chip Signature", trace);
+        }
+
+        [Fact]
+        public void UnknownBootResponse_IsShownAndTheLoaderStillUsed()
+        {
+            Open("boot:tune=0x55,id=12");
+            string trace = Job("ReadFuseButton_MouseDown");
+            Assert.Contains("AVRboot: Ok, Connected Unknown Boot", trace);
+            Assert.Contains("Fuse = DAE4", trace);
+        }
+
+        // A packet that reaches the loader with a bit hit fails its CRC: it is counted and sent
+        // again.
+        [Fact]
+        public void CrcError_IsCountedAndSentAgain()
+        {
+            Open("boot:noise=3,id=13");
+            string trace = Job("ReadFuseButton_MouseDown");
+            Assert.Contains("Fuse = DAE4", trace);
+            Assert.Contains("Lock = FF", trace);
+            Assert.Contains("Boot Statistic: 5(1)", trace);
+        }
+
+        // The echo of a packet must come back byte for byte: bytes that the application sends
+        // meanwhile make it fail.
+        [Fact]
+        public void PacketEchoCheck_CatchesForeignBytes()
+        {
+            string text = Bench.NewFile(".txt");
+            File.WriteAllText(text, new string('x', 20000));
+            Environment.SetEnvironmentVariable("COMPROG_TERMINAL", text);
+            try
+            {
+                Open("boot:mode=1,id=14");
+                Bench.Ui(() => ComProgExe.DirectResetOFF());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("COMPROG_TERMINAL", null);
+            }
+            MethodInfo send = typeof(AVRboot).GetMethod("SendPacketCheckPacket", BindingFlags.NonPublic | BindingFlags.Static);
+            byte[] packet = { (byte)'S', 0, 0, 0, 3, 0, 0, 0 };
+            Assert.Equal("Check Packet: Data Error", Bench.Ui(() => (string)send.Invoke(null, new object[] { packet, packet.Length })));
+        }
+    }
+}

@@ -26,71 +26,11 @@ namespace ComProg.Tests
             Assert.Contains("COM Port Open - Ok", Bench.OpenPort(target));
         }
 
-        // Helper: runs a job like Bench.Press, answering its file dialogs in turn ( null: Cancel ),
-        // and waits until no worker runs: the STOP button stays enabled after a job.
-        static string Job(string Handler_, params string[] Files_)
-        {
-            MethodInfo answer = typeof(Bench).GetMethod("AnswerFileDialog", BindingFlags.NonPublic | BindingFlags.Static);
-            FieldInfo worker = typeof(ComProgExe).GetField("ReadWriteVerifyTread_", BindingFlags.NonPublic | BindingFlags.Static);
-            int next = 0;
-            Timer timer = null;
-            Bench.Ui(() =>
-            {
-                timer = new Timer();
-                timer.Interval = 200;
-                timer.Tick += (s, e) =>
-                {
-                    Timer once = new Timer();
-                    once.Start();
-                    answer.Invoke(null, new object[] { next < Files_.Length ? Files_[next] : null, once });
-                    if (!once.Enabled) next++;
-                    once.Dispose();
-                };
-                timer.Start();
-            });
-            string trace = Bench.TraceOf(() =>
-            {
-                Bench.Call(Handler_);
-                while (!Bench.Ui(() => ComProgExe.StopFlag && !(worker.GetValue(null) is System.ComponentModel.BackgroundWorker w && w.IsBusy)))
-                {
-                    Thread.Sleep(50);
-                }
-            });
-            Bench.Ui(() => timer.Dispose());
-            return trace;
-        }
-
-        static byte[] Pattern(int n, int seed)
-        {
-            byte[] data = new byte[n];
-            new Random(seed).NextBytes(data);
-            return data;
-        }
-
-        static string BinFile(byte[] data)
-        {
-            string file = Bench.NewFile(".bin");
-            File.WriteAllBytes(file, data);
-            return file;
-        }
-
-        static byte[] ReadBack(string Handler_)
-        {
-            string file = Bench.NewFile(".bin");
-            Assert.Contains(" - Ok", Job(Handler_, file));
-            return File.ReadAllBytes(file);
-        }
-
-        static byte[] Padded(byte[] data, int size)
-        {
-            return data.Concat(Enumerable.Repeat((byte)0xFF, size - data.Length)).ToArray();
-        }
-
         [Fact]
         public void ReadFuse_ShowsSignatureFuseAndLock()
         {
             Open(Mega8(1));
-            string trace = Job("ReadFuseButton_MouseDown");
+            string trace = Bench.Press("ReadFuseButton_MouseDown");
             Assert.Contains("Chip Signature = 0x1E9307FF ( ATmega8 )", trace);
             Assert.Contains("Fuse = D9E1", trace);
             Assert.Contains("Lock = FF", trace);
@@ -101,7 +41,7 @@ namespace ComProg.Tests
         public void ConfigurationBits_WriteFuse_ReadBack()
         {
             Open(Tiny13(2));
-            Job("ReadFuseButton_MouseDown");
+            Bench.Press("ReadFuseButton_MouseDown");
             Bench.OnDialog<ChipConfiguration>(f =>
             {
                 Bench.Control<CheckBox>(f, "Fuse0Bit0").Checked = true;
@@ -111,45 +51,45 @@ namespace ComProg.Tests
             Bench.Call("ConfigureFuseToolStripMenuItem_Click");
             Bench.Ui(() => Bench.Field<ToolStripMenuItem>("WriteFuseEnableToolStripMenuItem").Checked = true);
             Bench.Call("WriteFuseEnableToolStripMenuItem_Click");
-            Assert.Contains("Write Fuse - Ok", Job("WriteFuseButton_MouseDown"));
-            Assert.Contains("Fuse = EF6B", Job("ReadFuseButton_MouseDown"));
+            Assert.Contains("Write Fuse - Ok", Bench.Press("WriteFuseButton_MouseDown"));
+            Assert.Contains("Fuse = EF6B", Bench.Press("ReadFuseButton_MouseDown"));
         }
 
         [Fact]
         public void ChipLock_WriteLock_ChipEraseClearsIt()
         {
             Open(Tiny13(3));
-            Job("ReadFuseButton_MouseDown");
+            Bench.Press("ReadFuseButton_MouseDown");
             Bench.OnDialog<ChipLockForm>(f =>
             {
                 Bench.Control<ComboBox>(f, "Box1").SelectedIndex = 2;   // Mode 2
                 Bench.Click(f, "ChipLockSetButton_MouseDown");
             });
             Bench.Call("ChipLockToolStripMenuItem_Click");
-            Assert.Contains("Write Lock - Ok", Job("WriteLockButton_MouseDown"));
-            Assert.Contains("Lock = FE", Job("ReadFuseButton_MouseDown"));
-            Assert.Contains("Chip Erase - Ok", Job("ChipEraseButton_MouseDown"));
-            Assert.Contains("Lock = FF", Job("ReadFuseButton_MouseDown"));
+            Assert.Contains("Write Lock - Ok", Bench.Press("WriteLockButton_MouseDown"));
+            Assert.Contains("Lock = FE", Bench.Press("ReadFuseButton_MouseDown"));
+            Assert.Contains("Chip Erase - Ok", Bench.Press("ChipEraseButton_MouseDown"));
+            Assert.Contains("Lock = FF", Bench.Press("ReadFuseButton_MouseDown"));
         }
 
         [Fact]
         public void ChipErase_ErasesEEPROM()
         {
             Open(Tiny13(4));
-            Assert.Contains("Write EEPROM - Ok", Job("WriteEEPROMButton_MouseDown", BinFile(Pattern(64, 4))));
-            Assert.Contains("Chip Erase - Ok", Job("ChipEraseButton_MouseDown"));
-            Assert.Equal(Enumerable.Repeat((byte)0xFF, 64), ReadBack("ReadEEPROMButton_MouseDown"));
+            Assert.Contains("Write EEPROM - Ok", Bench.Press("WriteEEPROMButton_MouseDown", Bench.BinFile(Bench.Pattern(64, 4))));
+            Assert.Contains("Chip Erase - Ok", Bench.Press("ChipEraseButton_MouseDown"));
+            Assert.Equal(Enumerable.Repeat((byte)0xFF, 64), Bench.ReadBack("ReadEEPROMButton_MouseDown"));
         }
 
         [Fact]
         public void WriteCodeBin_ReadCodeToHexAndBin()
         {
             Open(Tiny13(5));
-            byte[] data = Pattern(100, 5);
-            Assert.Contains("Write Code - Ok", Job("WriteCodeButton_MouseDown", BinFile(data)));
-            Assert.Equal(Padded(data, 1024), ReadBack("ReadCodeButton_MouseDown"));
+            byte[] data = Bench.Pattern(100, 5);
+            Assert.Contains("Write Code - Ok", Bench.Press("WriteCodeButton_MouseDown", Bench.BinFile(data)));
+            Assert.Equal(Bench.Padded(data, 1024), Bench.ReadBack("ReadCodeButton_MouseDown"));
             string hex = Bench.NewFile(".hex");
-            Assert.Contains("Read Code - Ok", Job("ReadCodeButton_MouseDown", hex));
+            Assert.Contains("Read Code - Ok", Bench.Press("ReadCodeButton_MouseDown", hex));
             Assert.Contains(":10000000" + BitConverter.ToString(data, 0, 16).Replace("-", ""), File.ReadAllText(hex));
         }
 
@@ -159,8 +99,8 @@ namespace ComProg.Tests
             Open(Tiny13(6));
             string hex = Bench.NewFile(".hex");
             File.WriteAllText(hex, ":0401000001020304F1\r\n:00000001FF\r\n");
-            Assert.Contains("Write Code - Ok", Job("WriteCodeButton_MouseDown", hex));
-            byte[] code = ReadBack("ReadCodeButton_MouseDown");
+            Assert.Contains("Write Code - Ok", Bench.Press("WriteCodeButton_MouseDown", hex));
+            byte[] code = Bench.ReadBack("ReadCodeButton_MouseDown");
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, code.Skip(0x100).Take(4));
             Assert.Equal(1024 - 4, code.Count(b => b == 0xFF));
         }
@@ -169,9 +109,9 @@ namespace ComProg.Tests
         public void WriteEEPROM_ReadEEPROM()
         {
             Open(Mega8(7));
-            byte[] data = Pattern(40, 7);
-            Assert.Contains("Write EEPROM - Ok", Job("WriteEEPROMButton_MouseDown", BinFile(data)));
-            Assert.Equal(Padded(data, 512), ReadBack("ReadEEPROMButton_MouseDown"));
+            byte[] data = Bench.Pattern(40, 7);
+            Assert.Contains("Write EEPROM - Ok", Bench.Press("WriteEEPROMButton_MouseDown", Bench.BinFile(data)));
+            Assert.Equal(Bench.Padded(data, 512), Bench.ReadBack("ReadEEPROMButton_MouseDown"));
         }
 
         static void SetWriteAuto(bool erase, bool fuseAndLock)
@@ -193,32 +133,33 @@ namespace ComProg.Tests
         public void WriteAuto_AllSteps_ThenResetFiles()
         {
             Open(Tiny13(8));
-            Job("ReadFuseButton_MouseDown");
+            Bench.Press("ReadFuseButton_MouseDown");
             Bench.Ui(() => Bench.Field<ToolStripMenuItem>("WriteFuseEnableToolStripMenuItem").Checked = true);
             SetWriteAuto(true, true);
-            byte[] code = Pattern(64, 8), eeprom = Pattern(16, 9);
-            string trace = Job("WriteAutoButton_MouseDown", BinFile(code), BinFile(eeprom));
+            Bench.Call("writeAllResetFilesToolStripMenuItem_Click");
+            byte[] code = Bench.Pattern(64, 8), eeprom = Bench.Pattern(16, 9);
+            string trace = Bench.Press("WriteAutoButton_MouseDown", Bench.BinFile(code), Bench.BinFile(eeprom));
             Assert.Contains("Verify Code", trace);
             Assert.Contains("Verify EEPROM", trace);
             Assert.Contains("Verify Fuse - Ok", trace);
             Assert.Contains("Verify Lock - Ok", trace);
-            Assert.Equal(Padded(code, 1024), ReadBack("ReadCodeButton_MouseDown"));
+            Assert.Equal(Bench.Padded(code, 1024), Bench.ReadBack("ReadCodeButton_MouseDown"));
 
             // The files are remembered: a second run asks for none; after Reset Files it asks again.
             SetWriteAuto(true, false);
-            Assert.DoesNotContain("Error", Job("WriteAutoButton_MouseDown"));
+            Assert.DoesNotContain("Error", Bench.Press("WriteAutoButton_MouseDown"));
             Bench.Call("writeAllResetFilesToolStripMenuItem_Click");
-            Assert.Contains("Write Cancelled", Job("WriteAutoButton_MouseDown"));
+            Assert.Contains("Write Cancelled", Bench.Press("WriteAutoButton_MouseDown"));
         }
 
         [Fact]
         public void WriteAuto_VerifyFindsChangedByte()
         {
             Open(Tiny13(9));
-            Assert.Contains("Write Code - Ok", Job("WriteCodeButton_MouseDown", BinFile(new byte[] { 0x0F, 0x0F })));
+            Assert.Contains("Write Code - Ok", Bench.Press("WriteCodeButton_MouseDown", Bench.BinFile(new byte[] { 0x0F, 0x0F })));
             SetWriteAuto(false, false);
             Bench.Call("writeAllResetFilesToolStripMenuItem_Click");
-            string trace = Job("WriteAutoButton_MouseDown", BinFile(new byte[] { 0xF0, 0x0F }), BinFile(new byte[] { 1 }));
+            string trace = Bench.Press("WriteAutoButton_MouseDown", Bench.BinFile(new byte[] { 0xF0, 0x0F }), Bench.BinFile(new byte[] { 1 }));
             Assert.Contains("Verify Code ) - Error", trace);
         }
 
@@ -228,10 +169,10 @@ namespace ComProg.Tests
             Open(Mega8(10));
             string hex = Bench.NewFile(".hex");
             File.WriteAllText(hex, ":0400000001020304F2\r\n:041FFC0001020304D7\r\n:00000001FF\r\n");
-            Assert.Contains("Write Code - Ok", Job("WriteCodeButton_MouseDown", hex));
+            Assert.Contains("Write Code - Ok", Bench.Press("WriteCodeButton_MouseDown", hex));
             string file = Bench.NewFile(".bin");
             new Thread(() => { Thread.Sleep(2000); Bench.Call("StopButton_MouseDown"); }).Start();
-            Job("ReadCodeButton_MouseDown", file);
+            Bench.Press("ReadCodeButton_MouseDown", file);
             byte[] code = File.ReadAllBytes(file);
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, code.Take(4));
             Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF }, code.Skip(8188));
@@ -262,27 +203,27 @@ namespace ComProg.Tests
         public void AT89S51_EraseWriteReadLock()
         {
             Open(At89S51(12));
-            Assert.Contains("Chip Signature = 0x1E5106FF ( AT89S51 )", Job("ChipEraseButton_MouseDown"));
-            byte[] data = Pattern(300, 12);
-            Assert.Contains("Write Code - Ok", Job("WriteCodeButton_MouseDown", BinFile(data)));
-            Assert.Equal(Padded(data, 4096), ReadBack("ReadCodeButton_MouseDown"));
+            Assert.Contains("Chip Signature = 0x1E5106FF ( AT89S51 )", Bench.Press("ChipEraseButton_MouseDown"));
+            byte[] data = Bench.Pattern(300, 12);
+            Assert.Contains("Write Code - Ok", Bench.Press("WriteCodeButton_MouseDown", Bench.BinFile(data)));
+            Assert.Equal(Bench.Padded(data, 4096), Bench.ReadBack("ReadCodeButton_MouseDown"));
             Bench.OnDialog<ChipLockForm>(f =>
             {
                 Bench.Control<ComboBox>(f, "Box1").SelectedIndex = 3;   // Mode 3: LB1, LB2
                 Bench.Click(f, "ChipLockSetButton_MouseDown");
             });
             Bench.Call("ChipLockToolStripMenuItem_Click");
-            Assert.Contains("Write Lock - Ok", Job("WriteLockButton_MouseDown"));
-            Assert.Contains("Lock = EF", Job("ReadFuseButton_MouseDown"));
+            Assert.Contains("Write Lock - Ok", Bench.Press("WriteLockButton_MouseDown"));
+            Assert.Contains("Lock = EF", Bench.Press("ReadFuseButton_MouseDown"));
         }
 
         [Fact]
         public void NoChipOrUnknownSignatureIsAnError()
         {
             Open("none");
-            Assert.Contains("Connect to Chip(1,33), STOP", Job("ReadFuseButton_MouseDown"));
+            Assert.Contains("Connect to Chip(1,33), STOP", Bench.Press("ReadFuseButton_MouseDown"));
             Open("avr:sig=0x1E0102,id=13");
-            string trace = Job("ReadFuseButton_MouseDown");
+            string trace = Bench.Press("ReadFuseButton_MouseDown");
             Assert.Contains("( Unknown )", trace);
             Assert.Contains("Fuse = Data Absent", trace);
         }
@@ -291,14 +232,14 @@ namespace ComProg.Tests
         public void WriteCode_CancelledEmptyOrBrokenFile()
         {
             Open(Tiny13(14));
-            Assert.DoesNotContain("Write Code - Ok", Job("WriteCodeButton_MouseDown", (string)null));
+            Assert.DoesNotContain("Write Code - Ok", Bench.Press("WriteCodeButton_MouseDown", (string)null));
             string empty = Bench.NewFile(".bin");
             File.WriteAllBytes(empty, new byte[0]);
-            Assert.DoesNotContain("Write Code - Ok", Job("WriteCodeButton_MouseDown", empty));
+            Assert.DoesNotContain("Write Code - Ok", Bench.Press("WriteCodeButton_MouseDown", empty));
             string broken = Bench.NewFile(".hex");
             File.WriteAllText(broken, ":0400000001020304F0\r\n:00000001FF\r\n");
-            Assert.DoesNotContain("Write Code - Ok", Job("WriteCodeButton_MouseDown", broken));
-            Assert.Equal(Enumerable.Repeat((byte)0xFF, 1024), ReadBack("ReadCodeButton_MouseDown"));
+            Assert.DoesNotContain("Write Code - Ok", Bench.Press("WriteCodeButton_MouseDown", broken));
+            Assert.Equal(Enumerable.Repeat((byte)0xFF, 1024), Bench.ReadBack("ReadCodeButton_MouseDown"));
         }
     }
 }

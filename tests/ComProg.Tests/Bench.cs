@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Timer = System.Windows.Forms.Timer;
@@ -19,6 +20,8 @@ namespace ComProg.Tests
     internal static class Bench
     {
         static ComProgForm form_;
+        static string startError_;
+        static Form answered_;
         public static readonly string Port = Environment.GetEnvironmentVariable("COMPROG_PORT") ?? "/dev/ttyS80";
         public static readonly string Dir = Path.Combine(Path.GetTempPath(), "comprog-tests-" + Environment.GetEnvironmentVariable("USER"));
 
@@ -28,17 +31,29 @@ namespace ComProg.Tests
             {
                 if (form_ == null)
                 {
+                    Assert.True(startError_ == null, startError_);
                     ManualResetEvent loaded = new ManualResetEvent(false);
                     Thread ui = new Thread(() =>
                     {
-                        ComProgForm form = new ComProgForm();
-                        form.Shown += (s, e) => { form_ = form; loaded.Set(); };
-                        Application.Run(form);
+                        try
+                        {
+                            // ComProgExe's static file dialogs belong to the UI thread, as in the program.
+                            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ComProgExe).TypeHandle);
+                            ComProgForm form = new ComProgForm();
+                            form.Shown += (s, e) => { form_ = form; loaded.Set(); };
+                            Application.Run(form);
+                        }
+                        catch (Exception e)
+                        {
+                            startError_ = "main form did not start: " + e.Message;
+                            loaded.Set();
+                        }
                     });
                     ui.SetApartmentState(ApartmentState.STA);
                     ui.IsBackground = true;
                     ui.Start();
-                    Assert.True(loaded.WaitOne(30000), "main form did not start");
+                    if (!loaded.WaitOne(30000)) startError_ = "main form did not start";
+                    Assert.True(startError_ == null, startError_);
                     Directory.CreateDirectory(Dir);
                 }
                 return form_;
@@ -59,7 +74,15 @@ namespace ComProg.Tests
             MethodInfo m = typeof(ComProgForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance);
             object e = m.GetParameters()[1].ParameterType == typeof(MouseEventArgs)
                 ? new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) : EventArgs.Empty;
-            Ui(() => { m.Invoke(Form, new object[] { sender, e }); });
+            IAsyncResult done = Form.BeginInvoke((Action)(() => m.Invoke(Form, new object[] { sender, e })));
+            if (!done.AsyncWaitHandle.WaitOne(TimeSpan.FromMinutes(5)))
+            {
+                // A dialog nobody answers would hold the UI thread for good: close it and fail.
+                Form.BeginInvoke((Action)(() => { foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != form_).ToArray()) open.Close(); }));
+                done.AsyncWaitHandle.WaitOne(60000);
+                Assert.Fail(handler + " did not return: a dialog stayed open");
+            }
+            Form.EndInvoke(done);
         }
 
         public static string Trace { get { return Ui(() => ComProgForm.refTraceRichTextBox.Text); } }
@@ -109,26 +132,27 @@ namespace ComProg.Tests
         }
 
         /// <summary>
-        /// Presses a button ( its handler ), answers the file dialog it opens with File_ ( null:
-        /// Cancel ), waits until the job ends and returns what it added to the trace.
+        /// Presses a button ( its handler ), answers the file dialogs it opens in turn with Files_
+        /// ( past the last, or null: Cancel ), waits until no job runs and returns what it added
+        /// to the trace.
         /// </summary>
-        public static string Press(string handler, string File_ = null, Action<string> DuringJob_ = null)
+        public static string Press(string handler, params string[] Files_)
         {
+            FieldInfo worker = typeof(ComProgExe).GetField("ReadWriteVerifyTread_", BindingFlags.NonPublic | BindingFlags.Static);
+            int next = 0;
             Timer answer = null;
             Ui(() =>
             {
                 answer = new Timer();
                 answer.Interval = 200;
-                answer.Tick += (s, e) => AnswerFileDialog(File_, answer);
+                answer.Tick += (s, e) => { if (AnswerFileDialog(Files_ != null && next < Files_.Length ? Files_[next] : null)) next++; };
                 answer.Start();
             });
             string trace = TraceOf(() =>
             {
                 Call(handler);
-                DateTime end = DateTime.Now.AddMinutes(5);
-                while (Ui(() => Field<Button>("StopButton").Enabled && !Field<Button>("ComPortOpenButton").Enabled) && DateTime.Now < end)
+                while (!Ui(() => ComProgExe.StopFlag && !(worker.GetValue(null) is System.ComponentModel.BackgroundWorker w && w.IsBusy)))
                 {
-                    if (DuringJob_ != null) DuringJob_(Trace);
                     Thread.Sleep(50);
                 }
             });
@@ -136,17 +160,22 @@ namespace ComProg.Tests
             return trace;
         }
 
-        static void AnswerFileDialog(string File_, Timer Timer_)
+        /// <summary>Answers the open file dialog, if there is one, with File_ ( null: Cancel ).</summary>
+        static bool AnswerFileDialog(string File_)
         {
             foreach (string name in new[] { "SaveDataDialog_", "LoadDataDialog_" })
             {
                 FileDialog dialog = (FileDialog)typeof(ComProgExe).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
                 Form dialogForm = (Form)typeof(CommonDialog).GetField("form", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
-                if (dialogForm == null || !dialogForm.Visible)
+                // A dialog answered already stays visible for a moment while it closes.
+                if (dialogForm == null || !dialogForm.Visible || dialogForm == answered_)
                 {
                     continue;
                 }
-                Timer_.Stop();
+                answered_ = dialogForm;
+                EventHandler hidden = null;
+                hidden = (s, e) => { if (!dialogForm.Visible) { answered_ = null; dialogForm.VisibleChanged -= hidden; } };
+                dialogForm.VisibleChanged += hidden;
                 if (File_ == null)
                 {
                     DialogField<Button>(dialog, "cancelButton").PerformClick();
@@ -156,7 +185,9 @@ namespace ComProg.Tests
                     DialogField<ComboBox>(dialog, "fileNameComboBox").Text = File_;
                     DialogField<Button>(dialog, "openSaveButton").PerformClick();
                 }
+                return true;
             }
+            return false;
         }
 
         static T DialogField<T>(FileDialog Dialog_, string Name_)
@@ -201,6 +232,53 @@ namespace ComProg.Tests
         {
             Form_.GetType().GetMethod(Handler_, BindingFlags.NonPublic | BindingFlags.Instance)
                  .Invoke(Form_, new object[] { null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
+        }
+
+        /// <summary>Answers the next message box with its button Text_.</summary>
+        public static void OnMessageBox(string Text_)
+        {
+            Ui(() =>
+            {
+                Timer timer = new Timer();
+                timer.Interval = 100;
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible).ToArray())
+                    {
+                        timer.Dispose();
+                        box.Controls.OfType<Button>().First(b => b.Text == Text_).PerformClick();
+                    }
+                };
+                timer.Start();
+            });
+        }
+
+        public static byte[] Pattern(int n, int seed)
+        {
+            byte[] data = new byte[n];
+            new Random(seed).NextBytes(data);
+            return data;
+        }
+
+        /// <summary>Data_ padded with erased bytes to Size_.</summary>
+        public static byte[] Padded(byte[] Data_, int Size_)
+        {
+            return Data_.Concat(Enumerable.Repeat((byte)0xFF, Size_ - Data_.Length)).ToArray();
+        }
+
+        public static string BinFile(params byte[] Data_)
+        {
+            string file = NewFile(".bin");
+            File.WriteAllBytes(file, Data_);
+            return file;
+        }
+
+        /// <summary>Runs a read job into a new file and returns the file's bytes.</summary>
+        public static byte[] ReadBack(string Handler_, string Extension_ = ".bin")
+        {
+            string file = NewFile(Extension_);
+            Assert.Contains(" - Ok", Press(Handler_, file));
+            return File.ReadAllBytes(file);
         }
 
         /// <summary>A new path in the test folder ( the save dialog would ask before overwriting ).</summary>

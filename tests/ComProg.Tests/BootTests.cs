@@ -27,92 +27,13 @@ namespace ComProg.Tests
             return trace;
         }
 
-        // Helper: presses a job's button, answers its file dialogs in turn ( null: Cancel ) and
-        // waits until no worker runs.
-        static string Job(string Handler_, params string[] Files_)
-        {
-            MethodInfo answer = typeof(Bench).GetMethod("AnswerFileDialog", BindingFlags.NonPublic | BindingFlags.Static);
-            FieldInfo worker = typeof(ComProgExe).GetField("ReadWriteVerifyTread_", BindingFlags.NonPublic | BindingFlags.Static);
-            int next = 0;
-            Timer timer = null;
-            Bench.Ui(() =>
-            {
-                timer = new Timer();
-                timer.Interval = 200;
-                timer.Tick += (s, e) =>
-                {
-                    Timer once = new Timer();
-                    once.Start();
-                    answer.Invoke(null, new object[] { next < Files_.Length ? Files_[next] : null, once });
-                    if (!once.Enabled) next++;
-                    once.Dispose();
-                };
-                timer.Start();
-            });
-            string trace = Bench.TraceOf(() =>
-            {
-                Bench.Call(Handler_);
-                while (!Bench.Ui(() => ComProgExe.StopFlag && !(worker.GetValue(null) is System.ComponentModel.BackgroundWorker w && w.IsBusy)))
-                {
-                    Thread.Sleep(50);
-                }
-            });
-            Bench.Ui(() => timer.Dispose());
-            return trace;
-        }
-
-        static byte[] Pattern(int n, int seed)
-        {
-            byte[] data = new byte[n];
-            new Random(seed).NextBytes(data);
-            return data;
-        }
-
-        static string BinFile(byte[] data)
-        {
-            string file = Bench.NewFile(".bin");
-            File.WriteAllBytes(file, data);
-            return file;
-        }
-
-        static byte[] ReadBack(string Handler_)
-        {
-            string file = Bench.NewFile(".bin");
-            Assert.Contains(" - Ok", Job(Handler_, file));
-            return File.ReadAllBytes(file);
-        }
-
-        static byte[] Padded(byte[] data, int size)
-        {
-            return data.Concat(Enumerable.Repeat((byte)0xFF, size - data.Length)).ToArray();
-        }
-
-        // Answers the next message box with its button Text_.
-        static void OnMessageBox(string Text_)
-        {
-            Bench.Ui(() =>
-            {
-                Timer timer = new Timer();
-                timer.Interval = 100;
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible).ToArray())
-                    {
-                        timer.Dispose();
-                        box.Controls.OfType<Button>().First(b => b.Text == Text_).PerformClick();
-                    }
-                };
-                timer.Start();
-            });
-        }
-
         [Fact]
         public void OpenPort_Connect_ReadFuseAndLock_ClosePort_Mega8()
         {
             Open(Mega8(1));
             Assert.Equal(System.IO.Ports.Parity.Mark, ComProgForm.refComProgSerialPort.Parity);
             Assert.Equal(System.IO.Ports.StopBits.Two, ComProgForm.refComProgSerialPort.StopBits);
-            string trace = Job("ReadFuseButton_MouseDown");
+            string trace = Bench.Press("ReadFuseButton_MouseDown");
             Assert.Contains("AVRboot: Ok, Connected Boot 1.0 ( Timeout 8% )", trace);
             Assert.Contains("Chip Signature = 0x1E930700 ( ATmega8 )", trace);
             Assert.Contains("Fuse = DAE4", trace);
@@ -126,7 +47,7 @@ namespace ComProg.Tests
         public void ConfigurationBits_WriteFuse_ReadBack_Mega168()
         {
             Open(Mega168(2));
-            Assert.Contains("Fuse = F8DDE2", Job("ReadFuseButton_MouseDown"));
+            Assert.Contains("Fuse = F8DDE2", Bench.Press("ReadFuseButton_MouseDown"));
             Bench.OnDialog<ChipConfiguration>(f =>
             {
                 Bench.Control<CheckBox>(f, "Fuse0Bit0").Checked = true;
@@ -136,35 +57,35 @@ namespace ComProg.Tests
             Bench.Call("ConfigureFuseToolStripMenuItem_Click");
             Bench.Ui(() => Bench.Field<ToolStripMenuItem>("WriteFuseEnableToolStripMenuItem").Checked = true);
             Bench.Call("WriteFuseEnableToolStripMenuItem_Click");
-            Assert.Contains("Write Fuse - Ok", Job("WriteFuseButton_MouseDown"));
-            Assert.Contains("Fuse = F8DCE3", Job("ReadFuseButton_MouseDown"));
+            Assert.Contains("Write Fuse - Ok", Bench.Press("WriteFuseButton_MouseDown"));
+            Assert.Contains("Fuse = F8DCE3", Bench.Press("ReadFuseButton_MouseDown"));
         }
 
         [Fact]
         public void ChipLock_WriteLock_Mega8()
         {
             Open(Mega8(3));
-            Job("ReadFuseButton_MouseDown");
+            Bench.Press("ReadFuseButton_MouseDown");
             Bench.OnDialog<ChipLockForm>(f =>
             {
                 Bench.Control<ComboBox>(f, "Box3").SelectedIndex = 2;   // BLB1 Mode 2
                 Bench.Click(f, "ChipLockSetButton_MouseDown");
             });
             Bench.Call("ChipLockToolStripMenuItem_Click");
-            Assert.Contains("Write Lock - Ok", Job("WriteLockButton_MouseDown"));
-            Assert.Contains("Lock = EF", Job("ReadFuseButton_MouseDown"));
+            Assert.Contains("Write Lock - Ok", Bench.Press("WriteLockButton_MouseDown"));
+            Assert.Contains("Lock = EF", Bench.Press("ReadFuseButton_MouseDown"));
         }
 
         [Fact]
         public void ChipErase_ErasesPagesBelowTheBootArea_Mega8()
         {
             Open(Mega8(4));
-            byte[] before = ReadBack("ReadCodeButton_MouseDown");
-            Assert.Contains("Write Code - Ok", Job("WriteCodeButton_MouseDown", BinFile(Pattern(200, 4))));
-            string trace = Job("ChipEraseButton_MouseDown");
+            byte[] before = Bench.ReadBack("ReadCodeButton_MouseDown");
+            Assert.Contains("Write Code - Ok", Bench.Press("WriteCodeButton_MouseDown", Bench.BinFile(Bench.Pattern(200, 4))));
+            string trace = Bench.Press("ChipEraseButton_MouseDown");
             Assert.Contains("AVRboot: Erased Pages = 124", trace);
             Assert.Contains("Chip Erase - Ok", trace);
-            byte[] after = ReadBack("ReadCodeButton_MouseDown");
+            byte[] after = Bench.ReadBack("ReadCodeButton_MouseDown");
             Assert.Equal(Enumerable.Repeat((byte)0xFF, 7936), after.Take(7936));
             Assert.Equal(before.Skip(7936), after.Skip(7936));
             Assert.Contains(after.Skip(7936), b => b != 0xFF);
@@ -176,14 +97,14 @@ namespace ComProg.Tests
         public void WriteCode_ReadCodeHexAndBin_BlankPagesSkipped_Mega168()
         {
             Open(Mega168(5) + ",twr=0");
-            byte[] data = Pattern(384, 5);
+            byte[] data = Bench.Pattern(384, 5);
             for (int i = 128; i < 256; i++) data[i] = 0xFF;
-            string trace = Job("WriteCodeButton_MouseDown", BinFile(data));
+            string trace = Bench.Press("WriteCodeButton_MouseDown", Bench.BinFile(data));
             Assert.Contains("Write Code - Ok", trace);
             Assert.Contains("Boot Statistic: 10 / 0", trace);
-            Assert.Equal(Padded(data, 16128), ReadBack("ReadCodeButton_MouseDown").Take(16128));
+            Assert.Equal(Bench.Padded(data, 16128), Bench.ReadBack("ReadCodeButton_MouseDown").Take(16128));
             string hex = Bench.NewFile(".hex");
-            Assert.Contains("Read Code - Ok", Job("ReadCodeButton_MouseDown", hex));
+            Assert.Contains("Read Code - Ok", Bench.Press("ReadCodeButton_MouseDown", hex));
             Assert.Contains(":10000000" + BitConverter.ToString(data, 0, 16).Replace("-", ""), File.ReadAllText(hex));
         }
 
@@ -193,18 +114,18 @@ namespace ComProg.Tests
         public void WriteCode_PageAutoErase_Mega8()
         {
             Open(Mega8(6));
-            byte[] first = Pattern(128, 6), second = Pattern(64, 7);
-            Job("WriteCodeButton_MouseDown", BinFile(first));
-            Job("WriteCodeButton_MouseDown", BinFile(second));
+            byte[] first = Bench.Pattern(128, 6), second = Bench.Pattern(64, 7);
+            Bench.Press("WriteCodeButton_MouseDown", Bench.BinFile(first));
+            Bench.Press("WriteCodeButton_MouseDown", Bench.BinFile(second));
             byte[] and = first.Select((b, i) => i < 64 ? (byte)(b & second[i]) : b).ToArray();
-            Assert.Equal(and, ReadBack("ReadCodeButton_MouseDown").Take(128));
+            Assert.Equal(and, Bench.ReadBack("ReadCodeButton_MouseDown").Take(128));
 
             ToolStripMenuItem autoErase = (ToolStripMenuItem)Bench.Ui(() => Bench.Field<ToolStripMenuItem>("ConfigurationToolStripMenu").DropDownItems.Find("AutoErase", false)[0]);
             Bench.Ui(() => autoErase.PerformClick());
             try
             {
-                Assert.Contains("Write Code - Ok", Job("WriteCodeButton_MouseDown", BinFile(second)));
-                Assert.Equal(second.Concat(first.Skip(64)), ReadBack("ReadCodeButton_MouseDown").Take(128));
+                Assert.Contains("Write Code - Ok", Bench.Press("WriteCodeButton_MouseDown", Bench.BinFile(second)));
+                Assert.Equal(second.Concat(first.Skip(64)), Bench.ReadBack("ReadCodeButton_MouseDown").Take(128));
             }
             finally
             {
@@ -216,24 +137,24 @@ namespace ComProg.Tests
         public void PageInsideTheBootArea_IsRefusedAndNotSentAgain_Mega8()
         {
             Open(Mega8(7));
-            byte[] before = ReadBack("ReadCodeButton_MouseDown");
+            byte[] before = Bench.ReadBack("ReadCodeButton_MouseDown");
             byte[] data = Enumerable.Repeat((byte)0xFF, 7940).ToArray();
             data[7939] = 0x12;
             int errors = AVRboot.GetErrorCounter();
-            string trace = Job("WriteCodeButton_MouseDown", BinFile(data));
+            string trace = Bench.Press("WriteCodeButton_MouseDown", Bench.BinFile(data));
             Assert.Contains("Boot: Address Refused ( 7936 )", trace);
             Assert.Contains("Command ( Write Code ) - Error", trace);
             Assert.Equal(errors, AVRboot.GetErrorCounter());
-            Assert.Equal(before, ReadBack("ReadCodeButton_MouseDown"));
+            Assert.Equal(before, Bench.ReadBack("ReadCodeButton_MouseDown"));
         }
 
         [Fact]
         public void WriteEEPROM_ReadEEPROM_Mega8()
         {
             Open(Mega8(8));
-            byte[] data = Pattern(40, 8);
-            Assert.Contains("Write EEPROM - Ok", Job("WriteEEPROMButton_MouseDown", BinFile(data)));
-            Assert.Equal(Padded(data, 512), ReadBack("ReadEEPROMButton_MouseDown"));
+            byte[] data = Bench.Pattern(40, 8);
+            Assert.Contains("Write EEPROM - Ok", Bench.Press("WriteEEPROMButton_MouseDown", Bench.BinFile(data)));
+            Assert.Equal(Bench.Padded(data, 512), Bench.ReadBack("ReadEEPROMButton_MouseDown"));
         }
 
         [Fact]
@@ -252,8 +173,8 @@ namespace ComProg.Tests
             });
             Bench.Call("WriteAllToolStripMenuItem_Click");
             Bench.Call("writeAllResetFilesToolStripMenuItem_Click");
-            byte[] code = Pattern(300, 9), eeprom = Pattern(16, 10);
-            string trace = Job("WriteAutoButton_MouseDown", BinFile(code), BinFile(eeprom));
+            byte[] code = Bench.Pattern(300, 9), eeprom = Bench.Pattern(16, 10);
+            string trace = Bench.Press("WriteAutoButton_MouseDown", Bench.BinFile(code), Bench.BinFile(eeprom));
             Assert.Contains("Erased Pages = 126", trace);
             Assert.Contains("Verify Code - Ok", trace);
             Assert.Contains("Verify EEPROM - Ok", trace);
@@ -268,9 +189,9 @@ namespace ComProg.Tests
         {
             Open(Mega8(10));
             ToolStripItem selfErase = Bench.Ui(() => Bench.Field<ToolStripMenuItem>("ConfigurationToolStripMenu").DropDownItems.Find("SelfErase", false)[0]);
-            OnMessageBox("Cancel");
+            Bench.OnMessageBox("Cancel");
             Assert.DoesNotContain("Self Erase", Bench.TraceOf(() => Bench.Ui(() => selfErase.PerformClick())));
-            OnMessageBox("OK");
+            Bench.OnMessageBox("OK");
             string trace = Bench.TraceOf(() => Bench.Ui(() => selfErase.PerformClick()));
             Assert.Contains("Boot Statistic: 3(0)", trace);
             Assert.Contains("Boot Self Erase - Ok", trace);
@@ -299,7 +220,7 @@ namespace ComProg.Tests
         public void ModeLineAtTheOtherLevel_NoLoader()
         {
             Open("boot:mode=1,id=11");
-            string trace = Job("ReadFuseButton_MouseDown");
+            string trace = Bench.Press("ReadFuseButton_MouseDown");
             Assert.Contains("AVRboot: Chip Connect ( Response ):", trace);
             Assert.DoesNotContain("Chip Signature", trace);
         }
@@ -308,7 +229,7 @@ namespace ComProg.Tests
         public void UnknownBootResponse_IsShownAndTheLoaderStillUsed()
         {
             Open("boot:tune=0x55,id=12");
-            string trace = Job("ReadFuseButton_MouseDown");
+            string trace = Bench.Press("ReadFuseButton_MouseDown");
             Assert.Contains("AVRboot: Ok, Connected Unknown Boot", trace);
             Assert.Contains("Fuse = DAE4", trace);
         }
@@ -319,7 +240,7 @@ namespace ComProg.Tests
         public void CrcError_IsCountedAndSentAgain()
         {
             Open("boot:noise=3,id=13");
-            string trace = Job("ReadFuseButton_MouseDown");
+            string trace = Bench.Press("ReadFuseButton_MouseDown");
             Assert.Contains("Fuse = DAE4", trace);
             Assert.Contains("Lock = FF", trace);
             Assert.Contains("Boot Statistic: 5(1)", trace);

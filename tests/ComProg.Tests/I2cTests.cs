@@ -11,13 +11,6 @@ namespace ComProg.Tests
     /// </summary>
     public class I2cTests
     {
-        static byte[] Pattern(int n, int seed)
-        {
-            byte[] data = new byte[n];
-            new Random(seed).NextBytes(data);
-            return data;
-        }
-
         static string Open(string target)
         {
             Bench.Select("I2C");
@@ -65,7 +58,7 @@ namespace ComProg.Tests
         public void OpenPort_WriteBin_ReadBin_24C02()
         {
             Assert.Contains("COM Port Open - Ok", Open("i2c:size=256"));
-            string trace = WriteReadBack(Pattern(256, 1), 256);
+            string trace = WriteReadBack(Bench.Pattern(256, 1), 256);
             Assert.Contains("Chip Signature = 0x24C02000 ( 24C02 ) at address A0", trace);
             Bench.ClosePort();
             Assert.Equal("Open Port", Bench.Ui(() => Bench.Field<System.Windows.Forms.Button>("ComPortOpenButton").Text));
@@ -74,7 +67,7 @@ namespace ComProg.Tests
         [Fact]
         public void WriteHex_ReadHex_24C16()
         {
-            byte[] data = Pattern(2048, 2);
+            byte[] data = Bench.Pattern(2048, 2);
             string hex = Hex2Bin.ReverseConvert(ref data, 0, true);
             string inFile = Bench.NewFile(".hex"), outFile = Bench.NewFile(".hex");
             File.WriteAllText(inFile, hex);
@@ -96,7 +89,7 @@ namespace ComProg.Tests
             try
             {
                 Bench.OpenPort("i2c:size=256,a=1");
-                string trace = WriteReadBack(Pattern(256, 3), 256);
+                string trace = WriteReadBack(Bench.Pattern(256, 3), 256);
                 Assert.Contains("( 24C02 ) at address A2", trace);
             }
             finally
@@ -115,7 +108,7 @@ namespace ComProg.Tests
         public void ChipSizeFromAddressSpan_BlockBits(string Target_, int Size_, string Detected_)
         {
             Open(Target_);
-            Assert.Contains(Detected_, WriteReadBack(Pattern(Size_, Size_), Size_));
+            Assert.Contains(Detected_, WriteReadBack(Bench.Pattern(Size_, Size_), Size_));
         }
 
         [Fact]
@@ -132,7 +125,7 @@ namespace ComProg.Tests
         public void FileBiggerThanChip_IsCutToTheChipSize()
         {
             Open("i2c:size=256,a=7");
-            byte[] data = Pattern(300, 4), back;
+            byte[] data = Bench.Pattern(300, 4), back;
             Assert.Contains("Write EEPROM - Ok", WriteBin(data));
             ReadBin(out back);
             Assert.Equal(new ArraySegment<byte>(data, 0, 256), back);
@@ -144,7 +137,7 @@ namespace ComProg.Tests
         public void PageEndStop_NoAckWhileTheWriteCycleLasts()
         {
             Open("i2c:size=256,twr=200");
-            byte[] data = Pattern(16, 5), back;
+            byte[] data = Bench.Pattern(16, 5), back;
             string trace = WriteBin(data);
             Assert.Contains("I2C Write EEPROM(2): 1", trace);
             Assert.Contains("Command ( Write EEPROM ) - Error", trace);

@@ -21,8 +21,8 @@ namespace ComProg.Tests
         [Fact]
         public void StartLoadsChipBaseAndListsPorts()
         {
-            ComProgForm form = Bench.Form;
             string trace = Bench.Trace;
+            Bench.ClosePort();
 
             Assert.Contains("COM Programmer: Start", trace);
             Assert.Contains("Chip Base - Loaded", trace);

@@ -114,28 +114,13 @@ namespace ComProg.Tests
             Assert.Equal(Bench.Padded(data, 512), Bench.ReadBack("ReadEEPROMButton_MouseDown"));
         }
 
-        static void SetWriteAuto(bool erase, bool fuseAndLock)
-        {
-            Bench.OnDialog<WriteAllSetupForm>(f =>
-            {
-                Bench.Control<CheckBox>(f, "ChipEraseCheckBox").Checked = erase;
-                Bench.Control<CheckBox>(f, "WriteCodeCheckBox").Checked = true;
-                Bench.Control<CheckBox>(f, "WriteEEPROMCheckBox").Checked = true;
-                Bench.Control<CheckBox>(f, "WriteFuseCheckBox").Checked = fuseAndLock;
-                Bench.Control<CheckBox>(f, "WriteLockCheckBox").Checked = fuseAndLock;
-                Bench.Control<CheckBox>(f, "VerifyAllCheckBox").Checked = true;
-                Bench.Click(f, "WriteAllFormButton_MouseDown");
-            });
-            Bench.Call("WriteAllToolStripMenuItem_Click");
-        }
-
         [Fact]
         public void WriteAuto_AllSteps_ThenResetFiles()
         {
             Open(Tiny13(8));
             Bench.Press("ReadFuseButton_MouseDown");
             Bench.Ui(() => Bench.Field<ToolStripMenuItem>("WriteFuseEnableToolStripMenuItem").Checked = true);
-            SetWriteAuto(true, true);
+            Bench.SetWriteAuto(true, true, true, true, true);
             Bench.Call("writeAllResetFilesToolStripMenuItem_Click");
             byte[] code = Bench.Pattern(64, 8), eeprom = Bench.Pattern(16, 9);
             string trace = Bench.Press("WriteAutoButton_MouseDown", Bench.BinFile(code), Bench.BinFile(eeprom));
@@ -146,7 +131,7 @@ namespace ComProg.Tests
             Assert.Equal(Bench.Padded(code, 1024), Bench.ReadBack("ReadCodeButton_MouseDown"));
 
             // The files are remembered: a second run asks for none; after Reset Files it asks again.
-            SetWriteAuto(true, false);
+            Bench.SetWriteAuto(true, true, true, false, false);
             Assert.DoesNotContain("Error", Bench.Press("WriteAutoButton_MouseDown"));
             Bench.Call("writeAllResetFilesToolStripMenuItem_Click");
             Assert.Contains("Write Cancelled", Bench.Press("WriteAutoButton_MouseDown"));
@@ -157,7 +142,7 @@ namespace ComProg.Tests
         {
             Open(Tiny13(9));
             Assert.Contains("Write Code - Ok", Bench.Press("WriteCodeButton_MouseDown", Bench.BinFile(new byte[] { 0x0F, 0x0F })));
-            SetWriteAuto(false, false);
+            Bench.SetWriteAuto(false, true, true, false, false);
             Bench.Call("writeAllResetFilesToolStripMenuItem_Click");
             string trace = Bench.Press("WriteAutoButton_MouseDown", Bench.BinFile(new byte[] { 0xF0, 0x0F }), Bench.BinFile(new byte[] { 1 }));
             Assert.Contains("Verify Code ) - Error", trace);
@@ -181,22 +166,7 @@ namespace ComProg.Tests
         [Fact]
         public void TerminalMode_ShowsTargetText()
         {
-            string text = Bench.NewFile(".txt");
-            File.WriteAllText(text, "Hello from the chip\r\n");
-            Environment.SetEnvironmentVariable("COMPROG_TERMINAL", text);
-            ToolStripMenuItem terminal = Bench.Field<ToolStripMenuItem>("TerminalModeToolStripMenuItem");
-            try
-            {
-                Bench.Ui(() => terminal.Checked = true);
-                Open(Tiny13(11));
-                Thread.Sleep(1500);
-                Assert.Contains("Hello from the chip", Bench.Trace);
-            }
-            finally
-            {
-                Bench.Ui(() => terminal.Checked = false);
-                Environment.SetEnvironmentVariable("COMPROG_TERMINAL", null);
-            }
+            Assert.Contains("Hello from the chip", Bench.TerminalMode("Hello from the chip", () => Open(Tiny13(11))));
         }
 
         [Fact]

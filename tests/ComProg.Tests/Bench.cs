@@ -281,6 +281,44 @@ namespace ComProg.Tests
             return File.ReadAllBytes(file);
         }
 
+        /// <summary>Write Auto - Configuration: sets the steps, with verify, and presses its button.</summary>
+        public static void SetWriteAuto(bool Erase_, bool Code_, bool EEPROM_, bool Fuse_, bool Lock_)
+        {
+            OnDialog<WriteAllSetupForm>(f =>
+            {
+                Control<CheckBox>(f, "ChipEraseCheckBox").Checked = Erase_;
+                Control<CheckBox>(f, "WriteCodeCheckBox").Checked = Code_;
+                Control<CheckBox>(f, "WriteEEPROMCheckBox").Checked = EEPROM_;
+                Control<CheckBox>(f, "WriteFuseCheckBox").Checked = Fuse_;
+                Control<CheckBox>(f, "WriteLockCheckBox").Checked = Lock_;
+                Control<CheckBox>(f, "VerifyAllCheckBox").Checked = true;
+                Click(f, "WriteAllFormButton_MouseDown");
+            });
+            Call("WriteAllToolStripMenuItem_Click");
+        }
+
+        /// <summary>
+        /// Turns Terminal Mode on, gives the target the UART text Text_ ( COMPROG_TERMINAL ) and
+        /// opens the port with Open_; returns the trace of the next moments.
+        /// </summary>
+        public static string TerminalMode(string Text_, Action Open_)
+        {
+            string file = NewFile(".txt");
+            File.WriteAllText(file, Text_ + "\r\n");
+            Environment.SetEnvironmentVariable("COMPROG_TERMINAL", file);
+            ToolStripMenuItem terminal = Field<ToolStripMenuItem>("TerminalModeToolStripMenuItem");
+            try
+            {
+                Ui(() => terminal.Checked = true);
+                return TraceOf(() => { Open_(); Thread.Sleep(1500); });
+            }
+            finally
+            {
+                Ui(() => terminal.Checked = false);
+                Environment.SetEnvironmentVariable("COMPROG_TERMINAL", null);
+            }
+        }
+
         /// <summary>A new path in the test folder ( the save dialog would ask before overwriting ).</summary>
         public static string NewFile(string extension)
         {

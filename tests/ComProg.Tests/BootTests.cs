@@ -161,17 +161,7 @@ namespace ComProg.Tests
         public void WriteAuto_EraseWriteVerify_Mega168()
         {
             Open(Mega168(9));
-            Bench.OnDialog<WriteAllSetupForm>(f =>
-            {
-                Bench.Control<CheckBox>(f, "ChipEraseCheckBox").Checked = true;
-                Bench.Control<CheckBox>(f, "WriteCodeCheckBox").Checked = true;
-                Bench.Control<CheckBox>(f, "WriteEEPROMCheckBox").Checked = true;
-                Bench.Control<CheckBox>(f, "WriteFuseCheckBox").Checked = false;
-                Bench.Control<CheckBox>(f, "WriteLockCheckBox").Checked = false;
-                Bench.Control<CheckBox>(f, "VerifyAllCheckBox").Checked = true;
-                Bench.Click(f, "WriteAllFormButton_MouseDown");
-            });
-            Bench.Call("WriteAllToolStripMenuItem_Click");
+            Bench.SetWriteAuto(true, true, true, false, false);
             Bench.Call("writeAllResetFilesToolStripMenuItem_Click");
             byte[] code = Bench.Pattern(300, 9), eeprom = Bench.Pattern(16, 10);
             string trace = Bench.Press("WriteAutoButton_MouseDown", Bench.BinFile(code), Bench.BinFile(eeprom));
@@ -196,22 +186,7 @@ namespace ComProg.Tests
             Assert.Contains("Boot Statistic: 3(0)", trace);
             Assert.Contains("Boot Self Erase - Ok", trace);
 
-            string text = Bench.NewFile(".txt");
-            File.WriteAllText(text, "Application started\r\n");
-            Environment.SetEnvironmentVariable("COMPROG_TERMINAL", text);
-            ToolStripMenuItem terminal = Bench.Field<ToolStripMenuItem>("TerminalModeToolStripMenuItem");
-            try
-            {
-                Bench.Ui(() => terminal.Checked = true);
-                Open(Mega8(10));
-                Thread.Sleep(1500);
-                Assert.Contains("Application started", Bench.Trace);
-            }
-            finally
-            {
-                Bench.Ui(() => terminal.Checked = false);
-                Environment.SetEnvironmentVariable("COMPROG_TERMINAL", null);
-            }
+            Assert.Contains("Application started", Bench.TerminalMode("Application started", () => Open(Mega8(10))));
         }
 
         // The loader starts only at the MODE level of the pin configuration; at the other level

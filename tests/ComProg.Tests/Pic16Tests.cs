@@ -201,17 +201,7 @@ namespace ComProg.Tests
         public void WriteAuto_EraseWriteVerify()
         {
             Open(F84A(11));
-            Bench.OnDialog<WriteAllSetupForm>(f =>
-            {
-                Bench.Control<CheckBox>(f, "ChipEraseCheckBox").Checked = true;
-                Bench.Control<CheckBox>(f, "WriteCodeCheckBox").Checked = true;
-                Bench.Control<CheckBox>(f, "WriteEEPROMCheckBox").Checked = true;
-                Bench.Control<CheckBox>(f, "WriteFuseCheckBox").Checked = false;
-                Bench.Control<CheckBox>(f, "WriteLockCheckBox").Checked = false;
-                Bench.Control<CheckBox>(f, "VerifyAllCheckBox").Checked = true;
-                Bench.Click(f, "WriteAllFormButton_MouseDown");
-            });
-            Bench.Call("WriteAllToolStripMenuItem_Click");
+            Bench.SetWriteAuto(true, true, true, false, false);
             string code = Bench.BinFile(0x8C, 0x30, 0x85, 0x00), eeprom = Bench.BinFile(0x42, 0x00, 0x43, 0x00);
             Bench.Ui(() => { ComProgExe.AutoLoadCode_PathFileName = code; ComProgExe.AutoLoadEEPROM_PathFileName = eeprom; });
             string trace = Bench.Press("WriteAutoButton_MouseDown");
@@ -245,22 +235,7 @@ namespace ComProg.Tests
         [Fact]
         public void TerminalMode_ShowsTargetText()
         {
-            string text = Bench.NewFile(".txt");
-            File.WriteAllText(text, "PIC says hello\r\n");
-            Environment.SetEnvironmentVariable("COMPROG_TERMINAL", text);
-            ToolStripMenuItem terminal = Bench.Field<ToolStripMenuItem>("TerminalModeToolStripMenuItem");
-            try
-            {
-                Bench.Ui(() => terminal.Checked = true);
-                Open(F84A(13));
-                Thread.Sleep(1500);
-                Assert.Contains("PIC says hello", Bench.Trace);
-            }
-            finally
-            {
-                Bench.Ui(() => terminal.Checked = false);
-                Environment.SetEnvironmentVariable("COMPROG_TERMINAL", null);
-            }
+            Assert.Contains("PIC says hello", Bench.TerminalMode("PIC says hello", () => Open(F84A(13))));
         }
 
         [Fact]
@@ -296,15 +271,7 @@ namespace ComProg.Tests
         public void WriteAuto_VerifyFindsProtectedChip()
         {
             Open(F84A(17, ",config=0x3FEF"));
-            Bench.OnDialog<WriteAllSetupForm>(f =>
-            {
-                Bench.Control<CheckBox>(f, "ChipEraseCheckBox").Checked = false;
-                Bench.Control<CheckBox>(f, "WriteCodeCheckBox").Checked = true;
-                Bench.Control<CheckBox>(f, "WriteEEPROMCheckBox").Checked = false;
-                Bench.Control<CheckBox>(f, "VerifyAllCheckBox").Checked = true;
-                Bench.Click(f, "WriteAllFormButton_MouseDown");
-            });
-            Bench.Call("WriteAllToolStripMenuItem_Click");
+            Bench.SetWriteAuto(false, true, false, false, false);
             string code = Bench.BinFile(0x8C, 0x30);
             Bench.Ui(() => ComProgExe.AutoLoadCode_PathFileName = code);
             string trace = Bench.Press("WriteAutoButton_MouseDown");

@@ -27,9 +27,7 @@ namespace ComProg.Tests
 
         static string WriteBin(byte[] data)
         {
-            string file = Bench.NewFile(".bin");
-            File.WriteAllBytes(file, data);
-            return Bench.Press("WriteEEPROMButton_MouseDown", file);
+            return Bench.Press("WriteEEPROMButton_MouseDown", Bench.BinFile(data));
         }
 
         /// <summary>Writes Data_ and reads it back as .bin; returns the write's trace.</summary>

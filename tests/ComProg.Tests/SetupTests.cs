@@ -27,7 +27,7 @@ namespace ComProg.Tests
             Assert.Contains("COM Programmer: Start", trace);
             Assert.Contains("Chip Base - Loaded", trace);
             Assert.True(Bench.Ui(() => Bench.Field<ToolStripMenuItem>("SelectProgrammerToolStripMenuItem").Enabled));
-            Assert.Contains(Bench.Port, Bench.Ui(() => Bench.Field<ComboBox>("ComPortComboBox").Items.Cast()));
+            Assert.True(Bench.Ui(() => Bench.Field<ComboBox>("ComPortComboBox").Items.Contains(Bench.Port)));
         }
 
         [Fact]
@@ -222,16 +222,6 @@ namespace ComProg.Tests
 
             hex = Encoding.ASCII.GetBytes(":0400000001020304F1" + Environment.NewLine + ":00000001FF");
             Assert.NotNull(Hex2Bin.Convert(ref length, ref hex, ref back, 0));
-        }
-    }
-
-    static class ItemsExtension
-    {
-        public static string[] Cast(this ComboBox.ObjectCollection items)
-        {
-            string[] names = new string[items.Count];
-            items.CopyTo(names, 0);
-            return names;
         }
     }
 }

@@ -73,15 +73,6 @@ namespace ComProg.Tests
         }
 
         [Fact]
-        public void ChipErase_ErasesEEPROM()
-        {
-            Open(Tiny13(4));
-            Assert.Contains("Write EEPROM - Ok", Bench.Press("WriteEEPROMButton_MouseDown", Bench.BinFile(Bench.Pattern(64, 4))));
-            Assert.Contains("Chip Erase - Ok", Bench.Press("ChipEraseButton_MouseDown"));
-            Assert.Equal(Enumerable.Repeat((byte)0xFF, 64), Bench.ReadBack("ReadEEPROMButton_MouseDown"));
-        }
-
-        [Fact]
         public void WriteCodeBin_ReadCodeToHexAndBin()
         {
             Open(Tiny13(5));

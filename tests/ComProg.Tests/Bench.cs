@@ -23,7 +23,7 @@ namespace ComProg.Tests
         static string startError_;
         static Form answered_;
         public static readonly string Port = Environment.GetEnvironmentVariable("COMPROG_PORT") ?? "/dev/ttyS80";
-        public static readonly string Dir = Path.Combine(Path.GetTempPath(), "comprog-tests-" + Environment.GetEnvironmentVariable("USER"));
+        public static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "comprog-tests-" + Environment.GetEnvironmentVariable("USER"))).FullName;
 
         public static ComProgForm Form
         {
@@ -54,7 +54,6 @@ namespace ComProg.Tests
                     ui.Start();
                     if (!loaded.WaitOne(30000)) startError_ = "main form did not start";
                     Assert.True(startError_ == null, startError_);
-                    Directory.CreateDirectory(Dir);
                 }
                 return form_;
             }

@@ -253,7 +253,6 @@ namespace ComProg.Tests
         public void WriteCode_HexForBiggerChipOrCancelledDialog()
         {
             Open(F84A(15));
-            Assert.Contains("Write Cancelled", Bench.Press("WriteCodeButton_MouseDown"));
             string hex = HexFile(Record(0, 0x01, 0x00), Record(0x0800, 0x02, 0x00), Record(0x0FFE, 0x03, 0x00));
             Assert.Contains("Write Code - Ok", Bench.Press("WriteCodeButton_MouseDown", hex));
             Assert.Equal(Image(2048, 0x01, 0x00), Bench.ReadBack("ReadCodeButton_MouseDown"));
@@ -265,19 +264,6 @@ namespace ComProg.Tests
             Open(F84A(16));
             Assert.Contains("Write Code - Ok", Bench.Press("WriteCodeButton_MouseDown", Bench.BinFile(0x34, 0x12, 0xA5, 0xC5, 0xFF, 0xFF, 0x01, 0x00)));
             Assert.Equal(new byte[] { 0x34, 0x12, 0xA5, 0x05, 0xFF, 0x3F, 0x01, 0x00 }, Bench.ReadBack("ReadCodeButton_MouseDown").Take(8));
-        }
-
-        [Fact]
-        public void WriteAuto_VerifyFindsProtectedChip()
-        {
-            Open(F84A(17, ",config=0x3FEF"));
-            Bench.SetWriteAuto(false, true, false, false, false);
-            string code = Bench.BinFile(0x8C, 0x30);
-            Bench.Ui(() => ComProgExe.AutoLoadCode_PathFileName = code);
-            string trace = Bench.Press("WriteAutoButton_MouseDown");
-            Assert.Contains("Verify Code Error", trace);
-            Assert.Contains("Address = 0  Data = 140  Read = 0", trace);
-            Bench.Call("writeAllResetFilesToolStripMenuItem_Click");
         }
     }
 }

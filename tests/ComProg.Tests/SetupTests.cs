@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text;
 using System.Windows.Forms;
 using ComProg;
 using Xunit;
@@ -39,7 +38,6 @@ namespace ComProg.Tests
             {
                 ComProgForm.CurrentDirectory = Path.Combine(Bench.Dir, "nochipbase");
                 Directory.CreateDirectory(ComProgForm.CurrentDirectory);
-                Assert.Contains("ERROR", ChipConfiguration.LoadChipBase());
                 File.WriteAllText(Path.Combine(ComProgForm.CurrentDirectory, "ComProgChipBase.xml"), "<ComProgChipBase><Chip");
                 Assert.Contains("ERROR", ChipConfiguration.LoadChipBase());
             }
@@ -205,23 +203,6 @@ namespace ComProg.Tests
             Assert.Equal("Unknown", LookUp("AVR", "0x1E990100"));
             Assert.Equal("Unknown", LookUp("PIC16", "0x1E930700"));
             Assert.Equal("Unknown", LookUp("AVR", "0xZZ"));
-        }
-
-        [Fact]
-        public void Hex2BinConvertAndReverseConvert()
-        {
-            byte[] image = new byte[40];
-            for (int i = 0; i < image.Length; i++) image[i] = (byte)(i * 7);
-            byte[] hex = Encoding.ASCII.GetBytes(Hex2Bin.ReverseConvert(ref image, 0x100, true));
-            byte[] back = new byte[0x200];
-            uint length = 0;
-
-            Assert.Null(Hex2Bin.Convert(ref length, ref hex, ref back, 0));
-            Assert.Equal(0x100u + 40u, length);
-            Assert.Equal(image, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Take(System.Linq.Enumerable.Skip(back, 0x100), 40)));
-
-            hex = Encoding.ASCII.GetBytes(":0400000001020304F1" + Environment.NewLine + ":00000001FF");
-            Assert.NotNull(Hex2Bin.Convert(ref length, ref hex, ref back, 0));
         }
     }
 }

@@ -719,8 +719,6 @@ namespace ComProg {
 			LockData_ &= 7;
 
 
-			// Line setup is done only when bit 2 is set; the loop below still sends once even when
-			// it is clear.
 			if ((LockData_ & 1) == 1) {
 
 				ComProgLowLeveLSPI.Line_Level_Init_State();
@@ -736,7 +734,7 @@ namespace ComProg {
 			byte cmd_ = 0xe1;
 
 
-			do {
+			while ( (LockData_ & 1) == 1) {
 				
 				r1 = ComProgLowLeveLSPI.SendByteSPI(0xac);
 				if (r1.Length > 5) { 
@@ -766,7 +764,7 @@ namespace ComProg {
 				cmd_++;
 				LockData_ >>= 1;
 				
-			} while ( (LockData_ & 1) == 1);
+			}
 
 			r1 = Finalise_Action();
 

@@ -168,14 +168,30 @@ namespace ComProg.Tests
             byte[] data = Bench.Pattern(300, 12);
             Assert.Contains("Write Code - Ok", Bench.Press("WriteCodeButton_MouseDown", Bench.BinFile(data)));
             Assert.Equal(Bench.Padded(data, 4096), Bench.ReadBack("ReadCodeButton_MouseDown"));
+
+            // An unlocked chip opens on "Mode 1: no lock"; writing it programs no lock bit.
+            Assert.Equal("Mode 1: no lock", WriteAT89Lock(0));
+            Assert.Contains("Lock = E3", Bench.Press("ReadFuseButton_MouseDown"));
+            Assert.Equal(Bench.Padded(data, 4096), Bench.ReadBack("ReadCodeButton_MouseDown"));
+            WriteAT89Lock(1);   // Mode 2: LB1 programmed
+            Assert.Contains("Lock = E7", Bench.Press("ReadFuseButton_MouseDown"));
+        }
+
+        /// <summary>Chip Lock: selects Index_, sets and writes it; returns the text it opened on.</summary>
+        static string WriteAT89Lock(int Index_)
+        {
+            string opened = null;
+            Bench.Press("ReadFuseButton_MouseDown");
             Bench.OnDialog<ChipLockForm>(f =>
             {
-                Bench.Control<ComboBox>(f, "Box1").SelectedIndex = 3;   // Mode 3: LB1, LB2
+                ComboBox box = Bench.Control<ComboBox>(f, "Box1");
+                opened = (string)box.SelectedItem;
+                box.SelectedIndex = Index_;
                 Bench.Click(f, "ChipLockSetButton_MouseDown");
             });
             Bench.Call("ChipLockToolStripMenuItem_Click");
             Assert.Contains("Write Lock - Ok", Bench.Press("WriteLockButton_MouseDown"));
-            Assert.Contains("Lock = EF", Bench.Press("ReadFuseButton_MouseDown"));
+            return opened;
         }
 
         [Fact]

@@ -5,12 +5,12 @@
  * long as the process, one memory per distinct COMPROG_TARGET text.
  *
  * avr: the serial programming instruction set of the AVR datasheets (programming enable with the
- *      0x53 echo, signature, calibration, flash read / page load / page write, EEPROM read and
- *      write, chip erase, fuse and lock read and write, busy poll; an instruction that arrives
- *      while a write is still busy is ignored, as on the chip). Keys (numbers may be 0x..):
+ *      0x53 echo, signature, flash read / page load / page write, EEPROM read and write, chip
+ *      erase, fuse and lock read and write; an instruction that arrives while a write is still
+ *      busy is ignored, as on the chip). Keys (numbers may be 0x..):
  *      sig=0x1E9007 (3 signature bytes)  flash=1024  page=32  eeprom=64  (sizes in bytes)
  *      fuses=2 (1..3: low, high, extended)  lfuse=0x6A hfuse=0xFF efuse=0xFF  lock=0xFF
- *      lockmask=0x03 (lock bits the chip has)  cal0..cal3=0xFF (calibration bytes)
+ *      lockmask=0x03 (lock bits the chip has)
  *      tflash=4500 teeprom=9000 terase=9000 tfuse=4500 (write times in microseconds)
  *      e.g. COMPROG_TARGET=avr:sig=0x1E9007,flash=1024,page=32,eeprom=64,lockmask=0x03
  * at89: AT89S serial programming: programming enable answers 0x69 in its 4th byte, chip erase,
@@ -26,7 +26,7 @@ typedef struct chip {
     struct chip *next;
     char *spec;
     int at89, flash_n, page_n, ee_n, fuses;
-    uint8_t *flash, *ee, *buf, fuse[3], lock, lockmask, cal[4], sig[3];
+    uint8_t *flash, *ee, *buf, fuse[3], lock, lockmask, sig[3];
     double tflash, teeprom, terase, tfuse;
 } chip_t;
 
@@ -52,8 +52,6 @@ static chip_t *find_chip(const char *spec, int at89) {
     k->fuse[2] = (uint8_t)dev_spec_long(spec, "efuse", 0xFF);
     k->lockmask = (uint8_t)dev_spec_long(spec, "lockmask", 0x03);
     k->lock = (uint8_t)dev_spec_long(spec, "lock", at89 ? 0 : 0xFF);
-    static const char *cn[4] = {"cal0", "cal1", "cal2", "cal3"};
-    for (int i = 0; i < 4; i++) k->cal[i] = (uint8_t)dev_spec_long(spec, cn[i], 0xFF);
     k->tflash = dev_spec_long(spec, "tflash", 4500) * 1e-6;
     k->teeprom = dev_spec_long(spec, "teeprom", 9000) * 1e-6;
     k->terase = dev_spec_long(spec, "terase", 9000) * 1e-6;
@@ -77,7 +75,6 @@ static int avr_locked(int verify) {          /* LB1/LB2: 0 = programmed */
 }
 static uint8_t avr_read(double t) {         /* after byte 3: the byte shifted out in byte 4 */
     unsigned a = ((unsigned)cmd[1] << 8) | cmd[2];
-    if (cmd[0] == 0xF0) return t < busy_until;
     if (t < busy_until) return 0xFF;
     switch (cmd[0]) {
     case 0x20: case 0x28: {
@@ -86,7 +83,6 @@ static uint8_t avr_read(double t) {         /* after byte 3: the byte shifted ou
     }
     case 0xA0: return c->ee_n && !avr_locked(1) ? c->ee[a % c->ee_n] : 0xFF;
     case 0x30: return (cmd[2] & 3) < 3 ? c->sig[cmd[2] & 3] : 0xFF;
-    case 0x38: return c->cal[cmd[2] & 3];
     case 0x50: if (cmd[1] == 0x00) return c->fuse[0];
                if (cmd[1] == 0x08 && c->fuses > 2) return c->fuse[2];
                break;
@@ -120,6 +116,7 @@ static void avr_exec(double t) {            /* after byte 4 */
     case 0xAC:
         if ((cmd[1] & 0xE0) == 0x80) { erase(); busy_until = t + c->terase; break; }
         if ((cmd[1] & 0xE0) == 0xE0) { c->lock &= cmd[3] | (uint8_t)~c->lockmask; busy_until = t + c->tfuse; break; }
+        if (cmd[1] != 0xA0 && cmd[1] != 0xA8 && cmd[1] != 0xA4) break;   /* programming enable */
         if (!avr_locked(0)) {
             if (cmd[1] == 0xA0) c->fuse[0] = cmd[3];
             if (cmd[1] == 0xA8 && c->fuses > 1) c->fuse[1] = cmd[3];

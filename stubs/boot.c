@@ -16,7 +16,7 @@
  * Keys (numbers may be 0x..), defaults an ATmega8:
  *   sig=0x1E9307 (3 signature bytes)  flash=8192  page=64  eeprom=512  (sizes in bytes)
  *   fuses=2 (index 0 low, 1 high, 2 extended)  lfuse=0xE4 hfuse=0xDA efuse=0xFF
- *   locks=1  lock=0xFF (lock bytes and their value; a write only clears bits)
+ *   lock=0xFF (the lock byte; a write only clears bits)
  *   mode=0 (MODE level that starts the loader)  tune=8 (answer to 0x80)
  *   twr=4500 tee=3400 (flash page write / erase and EEPROM write times in microseconds)
  *   noise=0 (N > 0: one bit of every Nth packet is hit on the way in)
@@ -31,8 +31,8 @@
 typedef struct chip {
     struct chip *next;
     char *spec;
-    int flash_n, page_n, ee_n, fuses, locks, mode, tune, noise, gone;
-    uint8_t *flash, *ee, *buf, fuse[3], lock[4], sig[3];
+    int flash_n, page_n, ee_n, fuses, mode, tune, noise, gone;
+    uint8_t *flash, *ee, *buf, fuse[3], lock, sig[3];
     double twr, tee;
 } chip_t;
 
@@ -54,8 +54,7 @@ static chip_t *find_chip(const char *spec) {
     k->fuse[0] = (uint8_t)dev_spec_long(spec, "lfuse", 0xE4);
     k->fuse[1] = (uint8_t)dev_spec_long(spec, "hfuse", 0xDA);
     k->fuse[2] = (uint8_t)dev_spec_long(spec, "efuse", 0xFF);
-    k->locks = (int)dev_spec_long(spec, "locks", 1);
-    memset(k->lock, (uint8_t)dev_spec_long(spec, "lock", 0xFF), sizeof k->lock);
+    k->lock = (uint8_t)dev_spec_long(spec, "lock", 0xFF);
     k->mode = (int)dev_spec_long(spec, "mode", 0);
     k->tune = (int)dev_spec_long(spec, "tune", 8);
     k->noise = (int)dev_spec_long(spec, "noise", 0);
@@ -116,10 +115,10 @@ static void packet(double t, int len) {
         reply(0, c->fuse + a, 1); return;
     case 'F': if (a >= (unsigned)c->fuses) break;
         c->fuse[a] = d[0]; reply(0, NULL, 0); return;
-    case 'l': if (a >= (unsigned)c->locks) break;
-        reply(0, c->lock + a, 1); return;
-    case 'L': if (a >= (unsigned)c->locks) break;
-        c->lock[a] &= d[0]; reply(0, c->lock + a, 1); return;
+    case 'l': if (a) break;
+        reply(0, &c->lock, 1); return;
+    case 'L': if (a) break;
+        c->lock &= d[0]; reply(0, &c->lock, 1); return;
     case 'X':                                   /* erases its boot area and the first page */
         memset(c->flash + app, 0xFF, BOOT); memset(c->flash, 0xFF, c->page_n);
         c->gone = 1; reply(0, NULL, 0); state = 3; return;

@@ -170,16 +170,10 @@ static void i2c_pins(double t, const dev_pins_t *p)
     dev_set_miso(host & chip);
 }
 
-static void i2c_uart_rx(double t, uint8_t byte)
-{
-    (void)t;
-    (void)byte;
-}
-
 static void i2c_close(void)
 {
     state = IDLE;
     chip = 1;
 }
 
-const dev_target_t dev_target_i2c = { "i2c", i2c_open, i2c_pins, i2c_uart_rx, i2c_close };
+const dev_target_t dev_target_i2c = { "i2c", i2c_open, i2c_pins, NULL, i2c_close };

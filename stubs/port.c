@@ -32,7 +32,7 @@
 #pragma weak dev_target_boot
 
 #define QN 8192                                 /* frames queued per direction */
-typedef struct { double start, bt; int n, brk; uint16_t lv; uint8_t b; } frame_t;  /* lv bit i: 1 = mark */
+typedef struct { double start, bt; int n; uint16_t lv; uint8_t b; } frame_t;  /* lv bit i: 1 = mark */
 
 static pthread_mutex_t mu;
 static pthread_cond_t cv;
@@ -74,38 +74,27 @@ static void report(double t) {
 }
 void dev_set_miso(int level) { miso = level ? 1 : 0; }
 
-static int bits_of(tcflag_t c) {
-    switch (c & CSIZE) { case CS5: return 5; case CS6: return 6; case CS7: return 7; default: return 8; }
-}
+/* the rates the program sets: 300 (I2C / reset tricks) and the pin configuration's 9600..115200 */
 static double bit_time(void) {
     speed_t s = cfgetospeed(&tio);
     static const struct { speed_t s; int b; } m[] = {
-        {B50, 50}, {B75, 75}, {B110, 110}, {B134, 134}, {B150, 150}, {B200, 200}, {B300, 300},
-        {B600, 600}, {B1200, 1200}, {B1800, 1800}, {B2400, 2400}, {B4800, 4800}, {B9600, 9600},
-        {B19200, 19200}, {B38400, 38400}, {B57600, 57600}, {B115200, 115200}, {B230400, 230400},
-        {B460800, 460800}, {B500000, 500000}, {B576000, 576000}, {B921600, 921600},
-        {B1000000, 1000000}};
+        {B300, 300}, {B9600, 9600}, {B19200, 19200}, {B38400, 38400}, {B57600, 57600}, {B115200, 115200}};
     for (unsigned i = 0; i < sizeof m / sizeof m[0]; i++) if (m[i].s == s) return 1.0 / m[i].b;
     return 1.0 / 9600;
 }
-/* a frame at the current settings: levels of start, data (LSB first), parity, stop bits */
+/* a frame at the current settings: start bit, 8 data bits (LSB first), the program's only
+   parity (Mark: one mark bit, at 9600 bit/s and for the boot loader), stop bits */
 static frame_t make_frame(uint8_t b, double start) {
-    frame_t f = {start, bit_time(), 0, 0, 0, b};
-    int nb = bits_of(tio.c_cflag), ones = 0;
-    f.n = 1;                                        /* start bit: space */
-    for (int i = 0; i < nb; i++) { int v = (b >> i) & 1; ones += v; f.lv |= v << f.n++; }
-    if (tio.c_cflag & PARENB) {
-        int p = (tio.c_cflag & CMSPAR) ? !!(tio.c_cflag & PARODD) : ((ones & 1) ^ !!(tio.c_cflag & PARODD));
-        f.lv |= p << f.n++;
-    }
+    frame_t f = {start, bit_time(), 1, 0, b};       /* start bit: space */
+    for (int i = 0; i < 8; i++) f.lv |= ((b >> i) & 1) << f.n++;
+    if (tio.c_cflag & PARENB) f.lv |= 1 << f.n++;
     for (int i = (tio.c_cflag & CSTOPB) ? 2 : 1; i > 0; i--) f.lv |= 1 << f.n++;
     return f;
 }
+/* to the host's RxD; what does not fit in the socket is lost, as on a UART nobody reads */
 static void to_host(uint8_t b) {
-    REAL(write);
-    if (peer_fd >= 0 && r(peer_fd, &b, 1) < 0) {}
+    if (peer_fd >= 0 && send(peer_fd, &b, 1, MSG_DONTWAIT) < 0) {}
 }
-static uint8_t mask_of(void) { return (uint8_t)((1 << bits_of(tio.c_cflag)) - 1); }
 
 static double next_tx(void) {
     if (!tx_n) return 1e300;
@@ -122,11 +111,8 @@ static void advance(double t) {
             cur_t = a;
             if (tx_i < f->n) { txd_mark = (f->lv >> tx_i) & 1; report(a); tx_i++; continue; }
             txd_mark = 1; report(a);
-            if (f->brk) { if (!(tio.c_iflag & IGNBRK)) to_host(0); }
-            else {
-                to_host(f->b & mask_of());
-                if (tg && tg->uart_rx) tg->uart_rx(a, f->b & mask_of());
-            }
+            to_host(f->b);
+            if (tg && tg->uart_rx) tg->uart_rx(a, f->b);
             tx_h = (tx_h + 1) % QN; tx_n--; tx_i = 0;
         } else {
             cur_t = b; to_host(rxq_b[rx_h]); rx_h = (rx_h + 1) % QN; rx_n--;
@@ -142,7 +128,7 @@ void dev_uart_send(const uint8_t *d, int n) {
         frame_t f = make_frame(d[i], 0);
         double s = rx_busy > cur_t ? rx_busy : cur_t;
         rx_busy = s + f.n * f.bt;
-        rxq_t[(rx_h + rx_n) % QN] = rx_busy; rxq_b[(rx_h + rx_n) % QN] = d[i] & mask_of(); rx_n++;
+        rxq_t[(rx_h + rx_n) % QN] = rx_busy; rxq_b[(rx_h + rx_n) % QN] = d[i]; rx_n++;
     }
     pthread_cond_signal(&cv);
     pthread_mutex_unlock(&mu);
@@ -330,7 +316,7 @@ int ioctl(int fd, unsigned long req, ...) {
     }
     case FIONREAD: ret = r(fd, req, arg); break;
     case TIOCOUTQ: *ip = tx_n; break;
-    case TCSBRK: case TCSBRKP: case TIOCSBRK: case TIOCCBRK: case TIOCEXCL: case TIOCNXCL: break;
+    case TIOCEXCL: case TIOCNXCL: break;
     default: errno = ENOTTY; ret = -1;
     }
     pthread_mutex_unlock(&mu);
@@ -375,21 +361,5 @@ int tcdrain(int fd) {
     REAL(tcdrain);
     if (fd < 0 || fd != port_fd) return r(fd);
     pthread_mutex_lock(&mu); wait_until(tx_busy); pthread_mutex_unlock(&mu);
-    return 0;
-}
-int tcsendbreak(int fd, int dur) {
-    REAL(tcsendbreak);
-    if (fd < 0 || fd != port_fd) return r(fd, dur);
-    pthread_mutex_lock(&mu);
-    now_();
-    if (tx_n < QN) {                            /* TxD at space for 0.25 s after queued output */
-        double s = tx_busy > cur_t ? tx_busy : cur_t;
-        frame_t f = {s, 0.25, 1, 1, 0, 0};
-        txq[(tx_h + tx_n++) % QN] = f;
-        tx_busy = s + 0.25;
-        pthread_cond_signal(&cv);
-        wait_until(tx_busy);
-    }
-    pthread_mutex_unlock(&mu);
     return 0;
 }

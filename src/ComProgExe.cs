@@ -51,7 +51,7 @@ namespace ComProg
 
         private static byte[] BackgroundWorkerData_      = null;
         public  static string BackgroundWorkerResult     = null;
-        private static uint BackgroundWorkerDataSize_    = 0;
+        internal static uint BackgroundWorkerDataSize_   = 0;
         private static string BackgroundWorker_ChipType_ = null; 
 
         // Code and EEEPM file names for read and save functions     

@@ -142,10 +142,10 @@ namespace ComProg
 				return "I2C Write EEPROM(5): " + s;
 			temp = ComProgExe.ChipCodePageSize - 1;
 
-			// test...if at the last address of a page, stop writing.
+			// test...if at the last address of a page or of the data, stop writing.
 			// Let the eeprom do a write cycle
 
-			if ((EEPROM_Address_ & temp) == temp)
+			if ((EEPROM_Address_ & temp) == temp || EEPROM_Address_ + 1 == ComProgExe.BackgroundWorkerDataSize_)
 			{
 				s = I2CStop();
 				I2C_SetStartAddress_ = true;

@@ -87,8 +87,16 @@ namespace ComProg.Tests
             try
             {
                 Bench.OpenPort("i2c:size=256,a=1");
-                string trace = WriteReadBack(Bench.Pattern(256, 3), 256);
-                Assert.Contains("( 24C02 ) at address A2", trace);
+                byte[] data = Bench.Pattern(256, 3), back;
+                Assert.Contains("( 24C02 ) at address A2", WriteReadBack(data, 256));
+
+                // A write that ends inside a page ends its transfer: the read right after it
+                // finds the chip, the new bytes and the old ones after them.
+                byte[] part = Bench.Pattern(100, 4);
+                part.CopyTo(data, 0);
+                Assert.Contains("Write EEPROM - Ok", WriteBin(part));
+                Assert.Contains("Read EEPROM - Ok", ReadBin(out back));
+                Assert.Equal(data, back);
             }
             finally
             {

@@ -59,14 +59,7 @@ namespace ComProg.Tests
         public void ChipLock_WriteLock_ChipEraseClearsIt()
         {
             Open(Tiny13(3));
-            Bench.Press("ReadFuseButton_MouseDown");
-            Bench.OnDialog<ChipLockForm>(f =>
-            {
-                Bench.Control<ComboBox>(f, "Box1").SelectedIndex = 2;   // Mode 2
-                Bench.Click(f, "ChipLockSetButton_MouseDown");
-            });
-            Bench.Call("ChipLockToolStripMenuItem_Click");
-            Assert.Contains("Write Lock - Ok", Bench.Press("WriteLockButton_MouseDown"));
+            Bench.WriteLock("Box1", 2);   // Mode 2
             Assert.Contains("Lock = FE", Bench.Press("ReadFuseButton_MouseDown"));
             Assert.Contains("Chip Erase - Ok", Bench.Press("ChipEraseButton_MouseDown"));
             Assert.Contains("Lock = FF", Bench.Press("ReadFuseButton_MouseDown"));
@@ -170,28 +163,11 @@ namespace ComProg.Tests
             Assert.Equal(Bench.Padded(data, 4096), Bench.ReadBack("ReadCodeButton_MouseDown"));
 
             // An unlocked chip opens on "Mode 1: no lock"; writing it programs no lock bit.
-            Assert.Equal("Mode 1: no lock", WriteAT89Lock(0));
+            Assert.Equal("Mode 1: no lock", Bench.WriteLock("Box1", 0));
             Assert.Contains("Lock = E3", Bench.Press("ReadFuseButton_MouseDown"));
             Assert.Equal(Bench.Padded(data, 4096), Bench.ReadBack("ReadCodeButton_MouseDown"));
-            WriteAT89Lock(1);   // Mode 2: LB1 programmed
+            Bench.WriteLock("Box1", 1);   // Mode 2: LB1 programmed
             Assert.Contains("Lock = E7", Bench.Press("ReadFuseButton_MouseDown"));
-        }
-
-        /// <summary>Chip Lock: selects Index_, sets and writes it; returns the text it opened on.</summary>
-        static string WriteAT89Lock(int Index_)
-        {
-            string opened = null;
-            Bench.Press("ReadFuseButton_MouseDown");
-            Bench.OnDialog<ChipLockForm>(f =>
-            {
-                ComboBox box = Bench.Control<ComboBox>(f, "Box1");
-                opened = (string)box.SelectedItem;
-                box.SelectedIndex = Index_;
-                Bench.Click(f, "ChipLockSetButton_MouseDown");
-            });
-            Bench.Call("ChipLockToolStripMenuItem_Click");
-            Assert.Contains("Write Lock - Ok", Bench.Press("WriteLockButton_MouseDown"));
-            return opened;
         }
 
         [Fact]

@@ -297,6 +297,26 @@ namespace ComProg.Tests
         }
 
         /// <summary>
+        /// Read Fuse, then Chip Lock: selects Index_ in the box Box_, sets and writes it; returns
+        /// the text the box opened on.
+        /// </summary>
+        public static string WriteLock(string Box_, int Index_)
+        {
+            string opened = null;
+            Press("ReadFuseButton_MouseDown");
+            OnDialog<ChipLockForm>(f =>
+            {
+                ComboBox box = Control<ComboBox>(f, Box_);
+                opened = (string)box.SelectedItem;
+                box.SelectedIndex = Index_;
+                Click(f, "ChipLockSetButton_MouseDown");
+            });
+            Call("ChipLockToolStripMenuItem_Click");
+            Assert.Contains("Write Lock - Ok", Press("WriteLockButton_MouseDown"));
+            return opened;
+        }
+
+        /// <summary>
         /// Turns Terminal Mode on, gives the target the UART text Text_ ( COMPROG_TERMINAL ) and
         /// opens the port with Open_; returns the trace of the next moments.
         /// </summary>

@@ -65,14 +65,7 @@ namespace ComProg.Tests
         public void ChipLock_WriteLock_Mega8()
         {
             Open(Mega8(3));
-            Bench.Press("ReadFuseButton_MouseDown");
-            Bench.OnDialog<ChipLockForm>(f =>
-            {
-                Bench.Control<ComboBox>(f, "Box3").SelectedIndex = 2;   // BLB1 Mode 2
-                Bench.Click(f, "ChipLockSetButton_MouseDown");
-            });
-            Bench.Call("ChipLockToolStripMenuItem_Click");
-            Assert.Contains("Write Lock - Ok", Bench.Press("WriteLockButton_MouseDown"));
+            Bench.WriteLock("Box3", 2);   // BLB1 Mode 2
             Assert.Contains("Lock = EF", Bench.Press("ReadFuseButton_MouseDown"));
         }
 

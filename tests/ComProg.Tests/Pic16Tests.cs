@@ -108,14 +108,7 @@ namespace ComProg.Tests
         {
             Open(F628A(4));
             Assert.Contains("Write Code - Ok", Bench.Press("WriteCodeButton_MouseDown", Bench.BinFile(0x34, 0x12)));
-            Bench.Press("ReadFuseButton_MouseDown");
-            Bench.OnDialog<ChipLockForm>(f =>
-            {
-                Bench.Control<ComboBox>(f, "Box1").SelectedIndex = 0;   // Code protection ON
-                Bench.Click(f, "ChipLockSetButton_MouseDown");
-            });
-            Bench.Call("ChipLockToolStripMenuItem_Click");
-            Assert.Contains("Write Lock - Ok", Bench.Press("WriteLockButton_MouseDown"));
+            Bench.WriteLock("Box1", 0);   // Code protection ON
             Assert.Contains("Lock = 1F, FF", Bench.Press("ReadFuseButton_MouseDown"));
             Assert.Equal(new byte[] { 0, 0 }, Bench.ReadBack("ReadCodeButton_MouseDown").Take(2));
         }

@@ -31,6 +31,7 @@ namespace ComProg {
 			int DataCount = 0;
 			int HexMode = 0;
 			uint bin32 = 0;
+			uint base32 = 0;
 			
 			Length_ = 0;
 			inHexDataLength = inHexData_.Length;
@@ -119,11 +120,9 @@ namespace ComProg {
 
 						if ( HexMode == 0) {
 
-								// A data record replaces only the low 16 bits of the running
-								// address and keeps the upper half set by a 02 or 04 record.
-								bin32 |= 0xffff;
-								bin32 ^= 0xffff;
-								bin32 |= (uint) ( temp16 & 0xffff );
+								// A data record's address is added to the base set by the last
+								// 02 or 04 record.
+								bin32 = base32 + (uint) ( temp16 & 0xffff );
 
 						}
 
@@ -177,6 +176,13 @@ namespace ComProg {
 
 								return (" Hex Convert Error: Hex Mode = " + HexMode.ToString() );
 
+							case 3: // hex 03 - Start Segment Address
+							case 5: // hex 05 - Start Linear Address
+
+								// The start address means nothing to a programmer; its bytes only
+								// count in the checksum.
+								break;
+
 							default:
 								return (" Hex Convert Error: Hex Mode = " + HexMode.ToString()); // end upon error
 						}
@@ -225,17 +231,15 @@ namespace ComProg {
 
 						if (HexMode == 2 && temp32 == 2) {
 
-							bin32 &= 0xffff;
-							// Segment record example: 1000 gives 1000 times 16, 0x10000, added to
-							// the low 16 bits.
-							bin32 += ((uint)temp16 * 16);
+							// Segment record example: 1000 gives 1000 times 16, 0x10000, as the
+							// base of the data records that follow.
+							base32 = ((uint)temp16 * 16);
 
 						} else if (HexMode == 4 && temp32 == 2) {
 
-							bin32 &= 0xffff;
 							// Linear record example: 0001 sets the upper half, so the next data at
 							// 0x0000 lands at 0x10000.
-							bin32 |= (uint)temp16 * 0x10000;
+							base32 = (uint)temp16 * 0x10000;
 
 						} else if (HexMode == 1) { // EOF
 							return null;
@@ -276,8 +280,9 @@ namespace ComProg {
 			
 		}
 		/// <summary>
-		/// Writes 16-byte data records from Offset_, preceded by a linear address record for zero;
-		/// only the low 16 bits of the address reach each record.
+		/// Writes 16-byte data records from Offset_, preceded by a linear address record for zero
+		/// and by a new one at each 64 KB boundary; only the low 16 bits of the address reach each
+		/// data record.
 		/// </summary>
 		public static string ReverseConvert( ref byte[] inBinData_, int Offset_, bool finalise_) {
 
@@ -286,11 +291,19 @@ namespace ComProg {
 			string outHexData_ = ":020000040000FA" + Environment.NewLine;
 
 			int k = 0;
+			int upper_ = 0;
 			while (k < inBinData_.Length) {
 				TempString_ = null;
 				int j;
 
 				int checksum_ = 0;
+
+				if ( (k + Offset_) >> 16 != upper_) {
+
+					upper_ = (k + Offset_) >> 16;
+					outHexData_ += ":02000004" + upper_.ToString("X4") + Byte2Hex ( (byte) -(6 + (upper_ >> 8) + upper_)) + Environment.NewLine;
+
+				}
 
 				 for ( j = 0; j < 16; j++) {
 
@@ -313,7 +326,7 @@ namespace ComProg {
 				 // final cast, so the carry does not matter.
 				 checksum_ += (k + Offset_ >> 8) + (k + Offset_);
 
-				 TempString_ = (k + Offset_).ToString("X4") + "00" + TempString_;
+				 TempString_ = ((k + Offset_) & 0xffff).ToString("X4") + "00" + TempString_;
 
 				 TempString_ =  ":" + Byte2Hex ((byte) j) + TempString_;
 

@@ -87,6 +87,11 @@ namespace ComProg.Tests
             byte[] code = Bench.ReadBack("ReadCodeButton_MouseDown");
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, code.Skip(0x100).Take(4));
             Assert.Equal(1024 - 4, code.Count(b => b == 0xFF));
+
+            // Segment 0x0020 puts the data at 0x200; a start address record is taken and ignored.
+            File.WriteAllText(hex, ":020000020020DC\r\n:0400000005060708E2\r\n:04000005000000CD2A\r\n:00000001FF\r\n");
+            Assert.Contains("Write Code - Ok", Bench.Press("WriteCodeButton_MouseDown", hex));
+            Assert.Equal(new byte[] { 5, 6, 7, 8 }, Bench.ReadBack("ReadCodeButton_MouseDown").Skip(0x200).Take(4));
         }
 
         [Fact]

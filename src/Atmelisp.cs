@@ -239,8 +239,8 @@ namespace ComProg
 					break;
 				default:
 					// Bytes past the end of CodeData_ are loaded as 0xFF, so a short last page
-					// still fills the whole page buffer.
-					for (i = 0; i < Code_PageSize_; i++)
+					// still fills the whole page buffer. A failed load ends the loop.
+					for (i = 0; i < Code_PageSize_ && (tErr == null || tErr.Length <= 5); i++)
 					{
 						if (CodeData_.Length > Code_Address_ + i) // If in between range
 							tErr = AVR_ISP_LoadCode_to_Page(CodeData_[Code_Address_ + i], Code_Address_ + i);
@@ -249,7 +249,7 @@ namespace ComProg
 					}
 
 
-					// Only the result of the last load reaches this check.
+					// The failed load, or else the last one, reaches this check.
 					if (tErr != null && tErr.Length > 5)
 						return " AtmeLISP: Code ( " + Code_Address_.ToString() + " ) : " + tErr;
 

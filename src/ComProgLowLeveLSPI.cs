@@ -346,6 +346,11 @@ namespace ComProg
                 }
                 catch
                 {
+                    try
+                    {
+                        ComProgForm.refComProgSerialPort.BaudRate = old_baudrate;
+                    }
+                    catch { }
                     return " Reset ON: Write COM - ERROR";
                 }
                 SPI_Delay_ms(10);
@@ -355,7 +360,15 @@ namespace ComProg
             // The start time is stamped right after the reset call, even if that call failed.
             Program_Start_Time_ = DateTime.Now.Ticks;
             if (state_string != null)
+            {
+                // The old baud rate is put back, as on the other errors after the 300-baud byte.
+                try
+                {
+                    ComProgForm.refComProgSerialPort.BaudRate = old_baudrate;
+                }
+                catch { }
                 return " Reset ON: " + state_string;
+            }
 
             if (ComProgPinConfigForm.isSCK_InvertedTxD())
             {
@@ -498,6 +511,11 @@ namespace ComProg
                 }
                 catch
                 {
+                    try
+                    {
+                        ComProgForm.refComProgSerialPort.BaudRate = old_baudrate;
+                    }
+                    catch { }
                     return " Reset ON: Write COM - ERROR";
                 }
                 SPI_Delay_ms(10);
@@ -505,7 +523,14 @@ namespace ComProg
 
             state_string = RESET_Set_State(true);
             if (state_string != null)
+            {
+                try
+                {
+                    ComProgForm.refComProgSerialPort.BaudRate = old_baudrate;
+                }
+                catch { }
                 return " Reset ON: " + state_string;
+            }
 
             if (ComProgPinConfigForm.isSCK_InvertedTxD())
             {
@@ -685,12 +710,12 @@ namespace ComProg
                 byte bit0;
 
                 // clock_num_minus counts the following bits equal to bit0. It stops at the first
-                // differing bit, at bit 7, or after 4 matches, so OutClocks never gets more than
-                // 5.
+                // differing bit, at the last of the BitNum_ bits, or after 4 matches, so OutClocks
+                // never gets more than 5.
                 clock_num_minus = 0;
                 i = bit_num; i++;
                 bit0 = DataByte; bit0 >>= bit_num; bit0 &= 1;
-                for (; i < 8; i++)
+                for (; i < BitNum_; i++)
                 {
                     byte bit1;
 
@@ -807,10 +832,17 @@ namespace ComProg
                     return "SendDataByte: " + state_string;
 
                 // Success here is only checked by length. bit_num has already been advanced inside
-                // the inner loop, not by the returned count.
+                // the inner loop, so when OutClocks made only the one clock of a break release,
+                // the rest of the run is clocked by a second call.
                 state_string = OutClocks(clock_num);
                 if (state_string.Length > 5)
                     return "SendDataByte: " + state_string;
+                if (state_string == "1" && clock_num > 1)
+                {
+                    state_string = OutClocks(clock_num - 1);
+                    if (state_string.Length > 5)
+                        return "SendDataByte: " + state_string;
+                }
             }
 
             return null;

@@ -39,10 +39,7 @@ namespace ComProg
                 return " I2C Connect(Stop): " + errorMessage;
             }
 
-
-            // A successful stop still falls through to this error string, so callers always get a
-            // non-null result from this method.
-            return "I2C Connect error";
+            return null;
         }
 
 
@@ -749,6 +746,12 @@ namespace ComProg
                 Message = I2CSetSDA(!StartCondition_);
                 if (Message != null)
                 {
+                    try
+                    {
+                        ComProgForm.refComProgSerialPort.BaudRate = savedBaud;
+                    }
+                    catch
+                    {}
                     return " I2C Start-Stop (edge): " + Message;
                 }
 
@@ -782,6 +785,12 @@ namespace ComProg
                         }
                         catch
                         {
+                            try
+                            {
+                                ComProgForm.refComProgSerialPort.BaudRate = savedBaud;
+                            }
+                            catch
+                            {}
                             return " I2C Start-Stop: Read' COM - ERROR" ;
                         }
                     }

@@ -315,6 +315,10 @@ namespace ComProg
             // Resets after the configuration read and before the write. The 100 ms wait below lets
             // the chip settle.
             result = ComProgLowLeveLSPI.DirectResetON_HighVoltage_OFF_Connect();
+            if (result != null)
+            {
+                return "PIC16 ISP: Write Lock: " + result;
+            }
             ComProgLowLeveLSPI.SPI_Delay_ms(100);
             lockWord &= configWord;
             result = PIC16LowLevel.PIC16_ISP_WriteConfiguration(lockWord, 0);
@@ -461,8 +465,8 @@ namespace ComProg
                 {
                     result = PIC16LowLevel.PIC16_ISP_WriteCodeWord(ref CodeData_, Code_Address_ + offset, Code_PageSize_);
                     // Any reply other than "Ok" leads to a wait and an end-programming command.
-                    // The write then fails only if that command returns text without "Not
-                    // defined".
+                    // The write then fails if that command returns text without "Not defined",
+                    // or if the word write itself failed.
                     if (result == "Ok")
                     {
                         result = null;
@@ -470,10 +474,10 @@ namespace ComProg
                     else
                     {
                         ComProgLowLeveLSPI.SPI_Delay_ms(ComProgExe.MaxWriteTimeout_ms);
-                        result = PIC16LowLevel.PIC16_ISP_End_Programming();
-                        if (result != null && result.IndexOf("Not defined") == -1)
+                        string end_ = PIC16LowLevel.PIC16_ISP_End_Programming();
+                        if (end_ != null && end_.IndexOf("Not defined") == -1)
                         {
-                            return " PIC16 ISP:" + result;
+                            return " PIC16 ISP:" + end_;
                         }
                     }
                 }

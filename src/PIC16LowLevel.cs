@@ -165,8 +165,11 @@ namespace ComProg
 
             PC_Location_ =LocationSelect_.DefaultLocation;
 
-            // The result of this load is not checked; the config branch overwrites it at once.
             errorMessage =SendDataUp32(0x1FFF82, 22);
+            if (errorMessage != null)
+            {
+                return("Chip Erase(1): "+errorMessage);
+            }
             if (EraseConfig_)
             {
                 errorMessage = SendDataUp32(0x1FFF80, 22);
@@ -689,7 +692,7 @@ namespace ComProg
 
             // The word is read as two bytes, little-endian at Word_Address_ and Word_Address_+1,
             // so both must lie inside the buffer.
-            if (Word_Address_ + 1 > CodeData_.Length)
+            if (Word_Address_ + 1 >= CodeData_.Length)
             {
                 return ("Write Word: Address Error");
             }
@@ -967,9 +970,9 @@ namespace ComProg
             
             if (currentChipName.Length > 8)
             {
-                // This test is true for any character, so any name longer than 8 returns here
-                // without sending the end command.
-                if (currentChipName[i + 1] >= '0' || currentChipName[i + 1] <= '9')
+                // A third digit returns here without sending the end command; a letter suffix
+                // does not.
+                if (currentChipName[i + 1] >= '0' && currentChipName[i + 1] <= '9')
                 {
                     return null;
                 }

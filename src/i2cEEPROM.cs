@@ -41,6 +41,8 @@ namespace ComProg
 			if (!ChipConnected_)
 			{
 				s = I2CLowLevel.I2C_Connect_to_Chip();
+				if (s != null)
+					return " I2C EEPROM:" + s;
 			}
 
 			// Forces the next read or write to open a new addressed transfer.
@@ -196,7 +198,8 @@ namespace ComProg
 					default:
 						return "I2C Read EEPROM: Wrong Chip Size";
 				}
-				s = I2CStart();
+				if ((s = I2CStart()) != null)
+					return "I2C Read EEPROM: " + s;
 				s = I2CLowLevel.I2CSendByte(I2C_Command, true);
 				if (s.Length > 5)
 					return "I2C Read EEPROM(0): " + s;
@@ -208,7 +211,8 @@ namespace ComProg
 
 				// A repeated start without a stop keeps the word address just loaded. The same
 				// device byte with bit 0 set then switches the transfer to reading.
-				s = I2CLowLevel.I2CStart();
+				if ((s = I2CLowLevel.I2CStart()) != null)
+					return "I2C Read EEPROM: " + s;
 
 				I2C_Command |= 1; //Will be in Read Mode
 
@@ -523,6 +527,8 @@ namespace ComProg
 				if (s.Length > 5)
 					return " I2C Connect(13):" + s;
 				j = Convert.ToInt32(s);
+				if ((j & 1) != 0)
+					return " I2C Connect(14): No ACK";
 
 				if ((s = I2CLowLevel.I2CStartStop(true)) != null)
 					return " I2C Connect(15): " + s;

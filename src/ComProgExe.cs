@@ -441,8 +441,9 @@ namespace ComProg
 
                 if (BackgroundWorkerResult == null)
                 {
-                    // For reads, stopping is the normal end when the save dialog is cancelled, so
-                    // no stop message is set, and a null result still lets the save run.
+                    // For reads, STOP is a normal end, so no stop message is set, and a null
+                    // result still lets the save of what was read run. A cancelled save dialog
+                    // sets its own result, so nothing is saved.
                     switch (ReadWriteVerifyCommand_)
                     {
                         case BackgroundWorkerCommand.ReadCode :
@@ -1104,6 +1105,10 @@ namespace ComProg
                         break;
                 }
             }
+            else if (err == null)
+            {
+                err = "Chip Connect - Error";
+            }
 
             if (err != null)
             {
@@ -1195,6 +1200,11 @@ namespace ComProg
                         err = "Unknown Programmer";
                         break;
                 }
+            }
+            else if (err == null)
+            {
+                // Detection gives null for an unknown or unsupported chip: nothing was erased.
+                err = "Chip Connect - Error";
             }
 
             if (err != null)
@@ -1444,10 +1454,10 @@ namespace ComProg
                         break;
 
                     case BackgroundWorkerCommand.VerifyCode:
-                        // Verify needs CodeData from an earlier write or read; it is null after a
-                        // chip change and this line would then throw. The length is capped at the
-                        // chip size.
-                        BackgroundWorkerDataSize_ = (uint) CodeData.Length;
+                        // Verify needs CodeData from an earlier write or read; without it the size
+                        // is 0, which ends the command below. The length is capped at the chip
+                        // size.
+                        BackgroundWorkerDataSize_ = CodeData == null ? 0 : (uint) CodeData.Length;
                         if (BackgroundWorkerDataSize_ > ChipCodeSize)
                         {
                             BackgroundWorkerDataSize_ = ChipCodeSize;
@@ -1455,10 +1465,12 @@ namespace ComProg
                         break;
 
                     case BackgroundWorkerCommand.VerifyEEPROM:
-                        BackgroundWorkerDataSize_ = (uint)EEPROMData.Length;
-                        if (BackgroundWorkerDataSize_ > ChipEEPROMSize)
+                        // A PIC16 image holds each EEPROM byte in a word, so its cap is twice the
+                        // chip size.
+                        BackgroundWorkerDataSize_ = EEPROMData == null ? 0 : (uint)EEPROMData.Length;
+                        if (BackgroundWorkerDataSize_ > (ProgrammerName == "PIC16" ? ChipEEPROMSize << 1 : ChipEEPROMSize))
                         {
-                            BackgroundWorkerDataSize_ = ChipEEPROMSize;
+                            BackgroundWorkerDataSize_ = ProgrammerName == "PIC16" ? ChipEEPROMSize << 1 : ChipEEPROMSize;
                         }
                         break;
 
@@ -1522,7 +1534,16 @@ namespace ComProg
                         {
                             case BackgroundWorkerCommand.ReadCode:
                             case BackgroundWorkerCommand.ReadEEPROM:
-                                EEPROMDataVolatileFlags = null;
+                                // The read replaces the image of its own memory, so that image's
+                                // flags go.
+                                if (Command_ == BackgroundWorkerCommand.ReadCode)
+                                {
+                                    CodeDataVolatileFlags = null;
+                                }
+                                else
+                                {
+                                    EEPROMDataVolatileFlags = null;
+                                }
 
                                 switch (ProgrammerName)
                                 {
@@ -1567,6 +1588,7 @@ namespace ComProg
                                     {
                                         StopFlag = true;
                                         err = " Read Cancelled";
+                                        BackgroundWorkerResult = err;
                                     }
                                     else
                                     {

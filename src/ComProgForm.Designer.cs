@@ -608,7 +608,7 @@ namespace ComProg
                         break;
                     }
                 }
-                if (_counter > 20)
+                if (_counter > 21)
                 {
                     ErrorOutToTraceTextBox(" Com Port Close: Data OFF - ERROR");
                 }
@@ -861,6 +861,7 @@ namespace ComProg
                 else
                 {
                     OutToTraceTextBox(" Ok");
+                    ret_ = "Ok";
                 }
             }
 
@@ -903,6 +904,13 @@ namespace ComProg
                 }
             }
 
+            // With no write started, the erase ends the chain: the fuse and lock steps follow
+            // here.
+            if (ret_ == "Ok")
+            {
+                ret_ = AutoModeFinalise() ?? "Ok";
+            }
+
             if (ret_ != null)
             {
                 SetMenuSetButtons();
@@ -919,7 +927,7 @@ namespace ComProg
                 }
                 else
                 {
-                    OutToTraceTextBox(" Ok");
+                    OutToTraceTextBox(" COM Programmer ( Auto Mode ): Ok");
                 }
             }
         }
@@ -1204,6 +1212,10 @@ namespace ComProg
             {
                 Result_ = ComProgExe.WriteFuse();
             }
+            else if (Result_ == null)
+            {
+                Result_ = " COM Programmer: Chip Connect - Error";
+            }
 
             if (Result_ == null)
             {
@@ -1233,6 +1245,10 @@ namespace ComProg
             if (Result_ == "Ok")
             {
                 Result_ = ComProgExe.WriteLock();
+            }
+            else if (Result_ == null)
+            {
+                Result_ = " COM Programmer: Chip Connect - Error";
             }
 
             if ((Result_ == null) || (Result_ == "Ok"))

@@ -75,6 +75,11 @@ namespace ComProg.Tests
             string hex = Bench.NewFile(".hex");
             Assert.Contains("Read Code - Ok", Bench.Press("ReadCodeButton_MouseDown", hex));
             Assert.Contains(":10000000" + BitConverter.ToString(data, 0, 16).Replace("-", ""), File.ReadAllText(hex));
+
+            // A save dialog cancelled while the read runs saves nothing over the last file.
+            string saved = File.ReadAllText(hex);
+            Assert.DoesNotContain("Read Code - Ok", Bench.Press("ReadCodeButton_MouseDown", (string)null));
+            Assert.Equal(saved, File.ReadAllText(hex));
         }
 
         [Fact]
@@ -124,6 +129,11 @@ namespace ComProg.Tests
             Assert.DoesNotContain("Error", Bench.Press("WriteAutoButton_MouseDown"));
             Bench.Call("writeAllResetFilesToolStripMenuItem_Click");
             Assert.Contains("Write Cancelled", Bench.Press("WriteAutoButton_MouseDown"));
+
+            // Erase alone ends the run and gives the buttons back.
+            Bench.SetWriteAuto(true, false, false, false, false);
+            Assert.Contains("( Auto Mode ): Ok", Bench.Press("WriteAutoButton_MouseDown"));
+            Assert.True(Bench.Ui(() => Bench.Field<Button>("WriteAutoButton").Enabled));
         }
 
         [Fact]

@@ -195,10 +195,12 @@ namespace ComProg.Tests
         {
             Open(F84A(11));
             Bench.SetWriteAuto(true, true, true, false, false);
-            string code = Bench.BinFile(0x8C, 0x30, 0x85, 0x00), eeprom = Bench.BinFile(0x42, 0x00, 0x43, 0x00);
+            // 40 EEPROM bytes fill 80 bytes of the word-wide image, more than the chip's 64.
+            string code = Bench.BinFile(0x8C, 0x30, 0x85, 0x00), eeprom = Bench.BinFile(Enumerable.Range(0, 80).Select(i => (byte)((i & 1) == 0 ? i : 0)).ToArray());
             Bench.Ui(() => { ComProgExe.AutoLoadCode_PathFileName = code; ComProgExe.AutoLoadEEPROM_PathFileName = eeprom; });
             string trace = Bench.Press("WriteAutoButton_MouseDown");
             Assert.Contains("Verify Code - Ok", trace);
+            Assert.Contains(" 80 bytes compared", trace);
             Assert.Contains("Verify EEPROM - Ok", trace);
             Assert.Contains("( Auto Mode ): Ok", trace);
             Bench.Call("writeAllResetFilesToolStripMenuItem_Click");
@@ -240,6 +242,7 @@ namespace ComProg.Tests
             string trace = Bench.Press("ReadFuseButton_MouseDown");
             Assert.Contains("Chip Signature = 0x00001234 ( Unknown )", trace);
             Assert.Contains("Fuse = Data Absent", trace);
+            Assert.Contains("Command ( Chip Erase ) - Error", Bench.Press("ChipEraseButton_MouseDown"));
         }
 
         [Fact]

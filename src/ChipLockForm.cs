@@ -350,12 +350,13 @@ namespace ComProg
                                     {
                                         x = ComProgExe.ChipLockData[y >> 3];
                                         x >>= y & 7;
-                                        // With four entries the mask is 3. With one entry no mask
-                                        // is applied and the whole shifted byte is kept.
+                                        // The mask covers every bit of the highest field value:
+                                        // 3 or 4 entries give 3, 5 to 8 give 7. With one entry no
+                                        // mask is applied and the whole shifted byte is kept.
                                         if (count > 1)
                                         {
                                             count--;
-                                            x &= count;
+                                            x &= (byte)(count | count >> 1 | count >> 2);
                                         }
                                     }
                                     // MaxLength is not a length limit here. It carries the decoded
@@ -566,7 +567,7 @@ namespace ComProg
                         // Default is a decimal integer. Byte x takes bits 8x to 8x+7, so "4660"
                         // (0x1234) gives byte 0 = 0x34 and byte 1 = 0x12. If parsing fails, every
                         // byte stays 0.
-                        tempChipLockData_[x] = (byte)(mask_or >> x * 8);
+                        tempChipLockData_[x] = (byte)(mask_or >> Math.Min(x * 8, 31));
                     }
                 }
                 catch
@@ -575,8 +576,9 @@ namespace ComProg
                 }
             }    
             
-            // If MaskOR is absent, mask_or keeps Default's value, so Default is ORed in again at
-            // the end.
+            // Default only sets the starting bytes; without MaskOR nothing is ORed in at the end,
+            // so a box can clear a bit that Default sets.
+            mask_or = 0;
             if (chipLockNode1.Attributes.GetNamedItem("MaskOR") != null)
             {
                 try
@@ -625,13 +627,13 @@ namespace ComProg
                                     if (tempChipLockData_.Length > y >> 3 && comboBox.Items.Count > 1)
                                     {
                                         // Clears the field before OR-ing in the selection. The
-                                        // width comes from Items.Count - 1 with bit 0 forced: 2
-                                        // items give mask 1, 3 or 4 items give mask 3. Example: 4
+                                        // mask covers every bit of Items.Count - 1: 2 items give
+                                        // mask 1, 3 or 4 items give 3, 5 to 8 give 7. Example: 4
                                         // items at Offset 13 means byte 1, shift 5 and mask 0x60,
                                         // so the kept bits are 0x9F; SelectedIndex 2 then ORs in
                                         // 0x40. The byte casts drop bits shifted past bit 7, so
                                         // only the part inside byte y >> 3 is written.
-                                        x = (byte) ~ ((comboBox.Items.Count - 1 | 1) << (y & 7));
+                                        x = (byte) ~ ((comboBox.Items.Count - 1 | comboBox.Items.Count - 1 >> 1 | comboBox.Items.Count - 1 >> 2) << (y & 7));
                                         tempChipLockData_[y >> 3] &= x;
                                         tempChipLockData_[y >> 3] |= (byte)(comboBox.SelectedIndex << (y & 7));
                                     }
@@ -648,11 +650,11 @@ namespace ComProg
             
             // The masks are applied last, so they override any box selection. Each byte is ORed
             // with its 8 bits of MaskOR, then ANDed with its 8 bits of MaskAND; the default -1
-            // keeps every bit.
+            // keeps every bit. Bytes past the fourth take the sign bits of the masks.
             for (x = 0; x < tempChipLockData_.Length; x++)
             {
-                tempChipLockData_[x] |= (byte)(mask_or >> 8 * x);
-                tempChipLockData_[x] &= (byte)(mask_and >> 8 * x);
+                tempChipLockData_[x] |= (byte)(mask_or >> Math.Min(8 * x, 31));
+                tempChipLockData_[x] &= (byte)(mask_and >> Math.Min(8 * x, 31));
             }
             
             Update_ChipLockTextBox();            
@@ -670,7 +672,7 @@ namespace ComProg
             x1 = BoxXmlNode_.ChildNodes;
             if (x1 != null)
             {
-                x1 = x1.Item(VolatileIndex_).ChildNodes;
+                x1 = x1.Item(VolatileIndex_)?.ChildNodes;
                 if (x1 != null)
                 {
                     foreach (XmlNode x in x1)
@@ -730,7 +732,9 @@ namespace ComProg
                         {
                             if (chipLockNode1.Attributes.GetNamedItem("Volatile").Value == BoxNumber_)
                             {
-                                UpdateVolatileComboBox(chipLockNode1, comboBox, BoxIndex_);
+                                // An update node's list is used where it has one, as at load.
+                                XmlNode update_ = ChipConfiguration.ChipBaseLockTextUpdateXmlNode?.SelectNodes(comboBox.Name + "Select")[0];
+                                UpdateVolatileComboBox(update_ ?? chipLockNode1, comboBox, BoxIndex_);
                             }
                         }
                     }

@@ -496,7 +496,7 @@ namespace ComProg
                                     CP_Configuration[programmerIndex].ReChargeTime = reChargeTime;
                                     // Once a named entry matches, currentPort is cleared. This
                                     // stops a new entry for that port from being added below.
-                                    if (nodeIndex != 0 && portName == currentPort)
+                                    if (portName == currentPort)
                                     {
                                         currentPort = "";
                                     }
@@ -534,9 +534,9 @@ namespace ComProg
             }
             if (changed)
             {
-                // An empty port name makes SaveConfiguration write entry 0 from the values in use.
-                // Every other entry is written from the list.
-                SaveConfiguration("");
+                // The entry of the current port is written from the values in use, which came
+                // from it. Every other entry, entry 0 among them, is written from the list.
+                SaveConfiguration(PortName_);
             }
         }
     }

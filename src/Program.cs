@@ -18,14 +18,15 @@ namespace ComProg
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
-            // Any exception that escapes the form is swallowed, so the process ends quietly with
-            // no error dialog.
+            // An exception that escapes the form is shown, and the process ends with exit code 1.
             try
             {
                 Application.Run(new ComProgForm());
             }
-            catch
+            catch (Exception e)
             {
+                MessageBox.Show(e.ToString(), "COM Programmer");
+                Environment.ExitCode = 1;
             }
         }
 

@@ -104,6 +104,7 @@ namespace ComProg
                 if (VerifyAllCheckBox.Enabled == false)
                 {
                     WriteAllSet_ |= (byte)WriteAllConfigurationBits.VerifyAllBit;
+                    WriteAllSet_ ^= (byte)WriteAllConfigurationBits.VerifyAllBit;
                     VerifyAllCheckBox.Enabled = true;
                     VerifyAllCheckBox.Checked = false;
                 }

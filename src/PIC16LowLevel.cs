@@ -168,7 +168,7 @@ namespace ComProg
             errorMessage =SendDataUp32(0x1FFF82, 22);
             if (errorMessage != null)
             {
-                return("Chip Erase(1): "+errorMessage);
+                return("Chip Erase(load): "+errorMessage);
             }
             if (EraseConfig_)
             {

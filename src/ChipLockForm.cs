@@ -350,13 +350,12 @@ namespace ComProg
                                     {
                                         x = ComProgExe.ChipLockData[y >> 3];
                                         x >>= y & 7;
-                                        // The mask covers every bit of the highest field value:
-                                        // 3 or 4 entries give 3, 5 to 8 give 7. With one entry no
-                                        // mask is applied and the whole shifted byte is kept.
+                                        // With one entry no mask is applied and the whole
+                                        // shifted byte is kept.
                                         if (count > 1)
                                         {
                                             count--;
-                                            x &= (byte)(count | count >> 1 | count >> 2);
+                                            x &= (byte)FieldMask_(count);
                                         }
                                     }
                                     // MaxLength is not a length limit here. It carries the decoded
@@ -626,14 +625,12 @@ namespace ComProg
                                     y = Convert.ToByte(chipLockNode1.Attributes.GetNamedItem("Offset").Value);
                                     if (tempChipLockData_.Length > y >> 3 && comboBox.Items.Count > 1)
                                     {
-                                        // Clears the field before OR-ing in the selection. The
-                                        // mask covers every bit of Items.Count - 1: 2 items give
-                                        // mask 1, 3 or 4 items give 3, 5 to 8 give 7. Example: 4
-                                        // items at Offset 13 means byte 1, shift 5 and mask 0x60,
-                                        // so the kept bits are 0x9F; SelectedIndex 2 then ORs in
-                                        // 0x40. The byte casts drop bits shifted past bit 7, so
-                                        // only the part inside byte y >> 3 is written.
-                                        x = (byte) ~ ((comboBox.Items.Count - 1 | comboBox.Items.Count - 1 >> 1 | comboBox.Items.Count - 1 >> 2) << (y & 7));
+                                        // Clears the field before OR-ing in the selection.
+                                        // Example: 4 items at Offset 13 means byte 1, shift 5 and
+                                        // mask 0x60, so the kept bits are 0x9F; SelectedIndex 2
+                                        // then ORs in 0x40. The byte casts drop bits shifted past
+                                        // bit 7, so only the part inside byte y >> 3 is written.
+                                        x = (byte) ~ (FieldMask_(comboBox.Items.Count - 1) << (y & 7));
                                         tempChipLockData_[y >> 3] &= x;
                                         tempChipLockData_[y >> 3] |= (byte)(comboBox.SelectedIndex << (y & 7));
                                     }
@@ -660,6 +657,15 @@ namespace ComProg
             Update_ChipLockTextBox();            
         }
 
+
+        /// <summary>
+        /// The mask of a field whose highest value is MaxValue_: it covers every bit of that value,
+        /// so 1 gives 1, 2 or 3 give 3, 4 to 7 give 7.
+        /// </summary>
+        private static int FieldMask_(int MaxValue_)
+        {
+            return MaxValue_ | MaxValue_ >> 1 | MaxValue_ >> 2;
+        }
 
         private void UpdateVolatileComboBox(XmlNode BoxXmlNode_, ComboBox VolatileBox_, byte VolatileIndex_)
         {

@@ -1467,10 +1467,11 @@ namespace ComProg
                     case BackgroundWorkerCommand.VerifyEEPROM:
                         // A PIC16 image holds each EEPROM byte in a word, so its cap is twice the
                         // chip size.
+                        uint cap_ = ProgrammerName == "PIC16" ? ChipEEPROMSize << 1 : ChipEEPROMSize;
                         BackgroundWorkerDataSize_ = EEPROMData == null ? 0 : (uint)EEPROMData.Length;
-                        if (BackgroundWorkerDataSize_ > (ProgrammerName == "PIC16" ? ChipEEPROMSize << 1 : ChipEEPROMSize))
+                        if (BackgroundWorkerDataSize_ > cap_)
                         {
-                            BackgroundWorkerDataSize_ = ProgrammerName == "PIC16" ? ChipEEPROMSize << 1 : ChipEEPROMSize;
+                            BackgroundWorkerDataSize_ = cap_;
                         }
                         break;
 

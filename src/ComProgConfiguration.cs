@@ -207,9 +207,8 @@ namespace ComProg
             XmlNode programmerNode = null;
             // Five slots, indexed by ComProgNumberType. A slot with no matching case keeps a null
             // name and is skipped everywhere.
-            programmerIndex = 5;
-            CP_Configuration = new ConfigurationStructure[programmerIndex];
-            ComProgConfig_ = new ConfigurationListStructure[programmerIndex];
+            CP_Configuration = new ConfigurationStructure[(int)ComProgForm.ComProgNumberType.ComProgrammerNumber];
+            ComProgConfig_ = new ConfigurationListStructure[(int)ComProgForm.ComProgNumberType.ComProgrammerNumber];
             for (programmerIndex = 0; programmerIndex < ComProgConfig_.Length; programmerIndex++)
             {
                 CP_Configuration[programmerIndex].WriteAllSet = 0;

@@ -1187,7 +1187,7 @@ namespace ComProg
                         break;
                     case "PIC16":
                         // Bit 0 of CommandParameter selects the PIC16 erase variant.
-                        if ((ComProgExe.CommandParameter & 1) != 0)
+                        if ((ComProgExe.CommandParameter & (uint)PIC16ISP.PIC16Parameter.EraseConfiguration) != 0)
                         {
                             err = PIC16ISP.ChipErase(true);
                         }

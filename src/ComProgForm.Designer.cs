@@ -1843,29 +1843,29 @@ namespace ComProg
 
             ComProgExe.ProgrammerName = "PIC16";
             Text = "Com Programmer ( PIC16 High Voltage )";
-            ComProgExe.CommandParameter |= 2u;
-            ComProgExe.CommandParameter ^= 2u;
+            ComProgExe.CommandParameter |= (uint)PIC16ISP.PIC16Parameter.LowVoltage;
+            ComProgExe.CommandParameter ^= (uint)PIC16ISP.PIC16Parameter.LowVoltage;
         }
 
         private void PIConfigurationToolStripItem_Click(object sender, EventArgs e)
         {
             if (((System.Windows.Forms.ToolStripMenuItem)sender).Name == "Erase Configuration")
             {
-                ComProgExe.CommandParameter |= 1u;
+                ComProgExe.CommandParameter |= (uint)PIC16ISP.PIC16Parameter.EraseConfiguration;
 
                 if (((System.Windows.Forms.ToolStripMenuItem)sender).Checked == false)
                 {
-                    ComProgExe.CommandParameter ^= 1u;
+                    ComProgExe.CommandParameter ^= (uint)PIC16ISP.PIC16Parameter.EraseConfiguration;
                 }
             }
 
             if (((System.Windows.Forms.ToolStripMenuItem)sender).Name == "Low Voltage")
             {
-                ComProgExe.CommandParameter |= 2u;
+                ComProgExe.CommandParameter |= (uint)PIC16ISP.PIC16Parameter.LowVoltage;
 
                 if (((System.Windows.Forms.ToolStripMenuItem)sender).Checked == false)
                 {
-                    ComProgExe.CommandParameter ^= 2u;
+                    ComProgExe.CommandParameter ^= (uint)PIC16ISP.PIC16Parameter.LowVoltage;
 
                     Text = "Com Programmer ( PIC16 High Voltage )";
                 }

@@ -299,7 +299,7 @@ namespace ComProg
             string state_string;
             byte[] byte_OutBuffer = new byte[1];
 
-            if ((ComProgExe.CommandParameter & 2) != 0)
+            if ((ComProgExe.CommandParameter & (uint)PIC16ISP.PIC16Parameter.LowVoltage) != 0)
                 return null;
 
             // The cached line levels are dropped so that every line is read from the port again
@@ -428,7 +428,7 @@ namespace ComProg
         {
             string state_string;
 
-            if ((ComProgExe.CommandParameter & 2) != 0)
+            if ((ComProgExe.CommandParameter & (uint)PIC16ISP.PIC16Parameter.LowVoltage) != 0)
                 return null;
             state_string = Line_Break_State(false);
             if (state_string != null)

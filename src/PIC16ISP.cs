@@ -9,11 +9,11 @@ namespace ComProg
     internal class PIC16ISP : PIC16LowLevel
     {
         /// <summary>
-        /// Byte address where the EEPROM image starts. It matches EEPROMstartAddress in
+        /// Byte address where the EEPROM image starts: EEPROMstartAddress in
         /// PIC16AddressDefault below.
         /// </summary>
-        internal static uint EEPROMstart = 16896u;
-        internal static uint CONFIGstart = 16398u;
+        internal static uint EEPROMstart = (uint)PIC16AddressDefault.EEPROMstartAddress;
+        internal static uint CONFIGstart = (uint)PIC16AddressDefault.CONFIGstartAddress;
         /// <summary>
         /// Holds the last code word read at an even address, so the odd address that follows can
         /// take its high byte without a second read from the chip.

@@ -150,7 +150,7 @@ namespace ComProg
 
             // Bit 0x02 of CommandParameter chooses the 6-bit key command over high-voltage MCLR
             // entry. The same choice appears before every operation below.
-            if ((ComProgExe.CommandParameter & 0x02) != 0)
+            if ((ComProgExe.CommandParameter & (uint)PIC16ISP.PIC16Parameter.LowVoltage) != 0)
             {
                 errorMessage = SendDataUp32(0x16, 6);
             }
@@ -233,7 +233,7 @@ namespace ComProg
 
             // Must Do a Programming ON sequence(Key Sequence + MCLR to high):
            Line_Level_Init_State();
-            if ((ComProgExe.CommandParameter & 0x02) != 0)
+            if ((ComProgExe.CommandParameter & (uint)PIC16ISP.PIC16Parameter.LowVoltage) != 0)
             {
                 errorMessage = SendDataUp32(0x16, 6);
             }
@@ -273,7 +273,7 @@ namespace ComProg
 
             // Must Do a Programming ON sequence(Key Sequence + MCLR to high):
             Line_Level_Init_State();
-            if ((ComProgExe.CommandParameter & 0x02) != 0)
+            if ((ComProgExe.CommandParameter & (uint)PIC16ISP.PIC16Parameter.LowVoltage) != 0)
             {
                 errorMessage = SendDataUp32(0x16, 6);
             }
@@ -341,7 +341,7 @@ namespace ComProg
             Line_Level_Init_State();
 
             // Must Do a Programming ON sequence(Key Sequence + MCLR to high):
-            if ((ComProgExe.CommandParameter & 0x02) != 0)
+            if ((ComProgExe.CommandParameter & (uint)PIC16ISP.PIC16Parameter.LowVoltage) != 0)
             {
                 errorMessage = SendDataUp32(0x16, 6);
             }
@@ -442,7 +442,7 @@ namespace ComProg
             // Reads in a row keep going from the current address.
             if (PC_Location_ !=LocationSelect_.ReadDataLocation)
             {
-                if ((ComProgExe.CommandParameter & 0x02) != 0)
+                if ((ComProgExe.CommandParameter & (uint)PIC16ISP.PIC16Parameter.LowVoltage) != 0)
                 {
                     getStr = SendDataUp32(0x16, 6);
                 }
@@ -517,7 +517,7 @@ namespace ComProg
             // Set Address:
             if (PC_Location_ !=LocationSelect_.WriteDataLocation)
             {
-                if ((ComProgExe.CommandParameter & 0x02) != 0)
+                if ((ComProgExe.CommandParameter & (uint)PIC16ISP.PIC16Parameter.LowVoltage) != 0)
                 {
                     Message = SendDataUp32(0x16, 6);
                 }
@@ -579,7 +579,7 @@ namespace ComProg
 
             if (PC_Location_ !=LocationSelect_.ReadCodeLocation)
             {
-                if ((ComProgExe.CommandParameter & 0x02) != 0)
+                if ((ComProgExe.CommandParameter & (uint)PIC16ISP.PIC16Parameter.LowVoltage) != 0)
                 {
                     errorMessage = SendDataUp32(0x16, 6);
                 }
@@ -699,7 +699,7 @@ namespace ComProg
 
             if (PC_Location_ !=LocationSelect_.WriteCodeLocation)
             {
-                if ((ComProgExe.CommandParameter & 0x02) != 0)
+                if ((ComProgExe.CommandParameter & (uint)PIC16ISP.PIC16Parameter.LowVoltage) != 0)
                 {
                     errorMessage = SendDataUp32(0x16, 6);
                 }

@@ -296,7 +296,7 @@ namespace ComProg
 				return " I2C Connect(33): No ACK";
 
 
-			s = I2CLowLevel.I2CSendByte(0x00, true);
+			s = I2CLowLevel.I2CSendByte((byte)MyI2Command.I2C_COMMAND_CMD2LCD_WRITE, true);
 			if (s.Length > 5)
 				return " I2C Connect(34):" + s;
 			j = Convert.ToInt32(s);

@@ -437,8 +437,7 @@ namespace ComProg
 
 			SendPacketCounter_++; // for debugging
 			
-			System.DateTime WriteReadTimeout = System.DateTime.Now;
-			WriteReadTimeout_ = WriteReadTimeout.Ticks;
+			WriteReadTimeout_ = System.DateTime.Now.Ticks;
 			InBuff1 = new byte[Length_];
 			InBuff2 = new byte[Length_];
 			
@@ -559,8 +558,7 @@ namespace ComProg
 			long ReadTimeout = 0;
 			
 			long ReadTimeout_ = 0;
-			System.DateTime ReadTimeout__ = System.DateTime.Now;
-			ReadTimeout_ = ReadTimeout__.Ticks;
+			ReadTimeout_ = System.DateTime.Now.Ticks;
 			
 			InBuff[0] = (byte)(0x00);
 			

@@ -381,7 +381,6 @@ namespace ComProg
             XmlNode chipLockNode1 = null;
             XmlNodeList x1 = null;
             string strct;
-            Font font;
             byte volatileindex;
 
             foreach (Control c in Controls)
@@ -483,8 +482,7 @@ namespace ComProg
                                         // 8-point font, and the change stays for later items.
                                         if (strct.Length > 75)
                                         {
-                                            font = new Font(comboBox.Font.FontFamily, 8);                                            
-                                            comboBox.Font = font;
+                                            comboBox.Font = new Font(comboBox.Font.FontFamily, 8);
                                         }
                                     }
                                 }

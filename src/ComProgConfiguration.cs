@@ -121,8 +121,7 @@ namespace ComProg
                                 }
                                 else
                                 {
-                                    uint pinConfiguration = ComProgConfig_[programmerIndex].PortListPinConfiguration[portIndex].PinConfiguration;
-                                    value = pinConfiguration.ToString();
+                                    value = ComProgConfig_[programmerIndex].PortListPinConfiguration[portIndex].PinConfiguration.ToString();
                                     time = ComProgConfig_[programmerIndex].PortListTimes[portIndex].ReChargeTime;
                                     time <<= 16;
                                     time += ComProgConfig_[programmerIndex].PortListTimes[portIndex].ProgramTime;
@@ -359,15 +358,13 @@ namespace ComProg
                             LoadConfigurationErrorOut("Pin Configuration: Time", programmerName, " not found", nodeIndex);
                             // 6553700 is the packed Time value for a program time of 100 and a
                             // recharge time of 100.
-                            pinConfiguration = 6553700u;
-                            itemNode.Attributes.Append(ComProgrammerConfigurationXml.CreateAttribute("Time")).Value = pinConfiguration.ToString();
+                            itemNode.Attributes.Append(ComProgrammerConfigurationXml.CreateAttribute("Time")).Value = 6553700u.ToString();
                             changed = true;
                         }
                         if (itemNode.Attributes.GetNamedItem("ChargeTime") == null)
                         {
                             LoadConfigurationErrorOut("Pin Configuration: Charge Time", programmerName, " not found", nodeIndex);
-                            pinConfiguration = 20000u;
-                            itemNode.Attributes.Append(ComProgrammerConfigurationXml.CreateAttribute("ChargeTime")).Value = pinConfiguration.ToString();
+                            itemNode.Attributes.Append(ComProgrammerConfigurationXml.CreateAttribute("ChargeTime")).Value = 20000u.ToString();
                             changed = true;
                         }
                         try

@@ -917,8 +917,7 @@ namespace ComProg
             }
 
             // Stores the start time that ElapsedTimeSet later turns into a duration.
-            DateTime now = DateTime.Now;
-            ElapsedTime_ = now.Ticks;
+            ElapsedTime_ = DateTime.Now.Ticks;
 
             if (ProgrammerName == "Boot AVR")
             {
@@ -1913,8 +1912,7 @@ namespace ComProg
                                             {
                                                 Code_PathFileName = dialog;
 
-                                                DateTime now = DateTime.Now;
-                                                ElapsedTime_ = now.Ticks;
+                                                ElapsedTime_ = DateTime.Now.Ticks;
                                             }
                                         }
                                         // The worker starts only after CodeData and the flags are
@@ -1936,8 +1934,7 @@ namespace ComProg
                                             else
                                             {
                                                 EEPROM_PathFileName = dialog;
-                                                DateTime now = DateTime.Now;
-                                                ElapsedTime_ = now.Ticks;
+                                                ElapsedTime_ = DateTime.Now.Ticks;
                                             }
                                         }
                                         StopFlag = false;

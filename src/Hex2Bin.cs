@@ -276,7 +276,7 @@ namespace ComProg {
 		
 		static string Byte2Hex (byte inBinData_) {
 
-			return ( (int) (inBinData_ >> 4)).ToString("X1") + ( (int) (inBinData_ & 0xf)).ToString("X1");
+			return (inBinData_ >> 4).ToString("X1") + (inBinData_ & 0xf).ToString("X1");
 			
 		}
 		/// <summary>

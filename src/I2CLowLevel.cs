@@ -109,8 +109,7 @@ namespace ComProg
                         // through 0xA6 NAKs at 0xA8, so (0xA8-0xA0)*128 = 1024 and the 1024 case
                         // is chosen.
                         testAddress = (testAddress - botByte) * (128);	// Scale to original
-                        i = testAddress;
-                        switch (i)
+                        switch (testAddress)
                         {
                             case 256: // A00
                                 // The result is an integer that joins a type tag and the base

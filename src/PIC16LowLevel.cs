@@ -106,7 +106,6 @@ namespace ComProg
         protected static string PIC16_ISP_Get_Signature()
         {
             string i;
-            int j;
 
             // This 22-bit load is also used below in the configuration read and write before the
             // pointer is moved within that area.
@@ -132,9 +131,8 @@ namespace ComProg
 
 
 
-            j = Convert.ToInt32 (i);
             // The ID word is returned as 8 hex digits, for example word 1234 becomes "000004D2".
-            return (j.ToString("X8"));
+            return (Convert.ToInt32 (i).ToString("X8"));
         }
 
 
@@ -416,7 +414,6 @@ namespace ComProg
         // ------------------------
         protected static string PIC16_ISP_ReadLock(byte ReadLockAddress)
         {
-            int ReadBackData;
             string Message;
 
             Message = PIC16_ISP_Read_Configuration_Word();
@@ -425,8 +422,7 @@ namespace ComProg
                 return ("Read Lock: " + Message);
             }
             // ToInt16 takes this 5-digit value; the read masks it to 14 bits, so it fits.
-            ReadBackData = Convert.ToInt16(Message);
-            return ReadBackData.ToString();
+            return Convert.ToInt16(Message).ToString();
         }
 
         // ----------------------------------------------------------------
@@ -549,7 +545,7 @@ namespace ComProg
             temp = (0x3F00 | (uint)EEData) << 1;
 
             // Command 3, the data-memory load, goes in the low 6 bits of the 22-bit frame.
-            Message = SendDataUp32(((uint)(temp << 6)) + 0x03, 22);
+            Message = SendDataUp32((temp << 6) + 0x03, 22);
             if (Message != null)
             {
                 return ("Write EEPROM(2): " + Message);

@@ -54,10 +54,8 @@ namespace ComProg
         }
         private void WriteAllSetupForm_Load(object sender, EventArgs e)
         {
-            string StatusString;
-            StatusString = ImportWriteAllSet_();
             // On an import error the form closes before any box is set from a stale value.
-            if (StatusString != "Ok")
+            if (ImportWriteAllSet_() != "Ok")
             {
                 this.Close();
                 return;

@@ -756,7 +756,7 @@ namespace ComProg
 				return " Write I2C Regs(0): " + s;
 
 			// I2CAddr_ is sent unchanged, so the caller must pass an even (write) address.
-			s = I2CLowLevel.I2CSendByte((byte)I2CAddr_, true);
+			s = I2CLowLevel.I2CSendByte(I2CAddr_, true);
 			if (s.Length > 5)
 				return " Write I2C Regs(1):" + s;
 			j = Convert.ToInt32(s);

@@ -429,15 +429,15 @@ namespace ComProg
 			
 			int iToRead;
 			int i;
-			long PacketTimeout = 0;
+			long ElapsedTicks = 0;
 			
-			long WriteReadTimeout_ = 0;
+			long StartTicks = 0;
 			
 			if( PacketData_.Length < Length_ ) return "Send Packet: Length Error"; // check array size
 
 			SendPacketCounter_++; // for debugging
 			
-			WriteReadTimeout_ = System.DateTime.Now.Ticks;
+			StartTicks = System.DateTime.Now.Ticks;
 			InBuff1 = new byte[Length_];
 			InBuff2 = new byte[Length_];
 			
@@ -471,7 +471,7 @@ namespace ComProg
 			iToRead = 0;
 			// The limit is in DateTime ticks of 100 ns, so 100000000 ticks is 10 s measured from
 			// before the write.
-			while( PacketTimeout < 100000000L )
+			while( ElapsedTicks < 100000000L )
 			{
 				i = 0;
 				try
@@ -493,10 +493,10 @@ namespace ComProg
 				if( iToRead >= Length_ )
 					break;
 				
-				PacketTimeout = System.DateTime.Now.Ticks;
-				PacketTimeout -= WriteReadTimeout_;
+				ElapsedTicks = System.DateTime.Now.Ticks;
+				ElapsedTicks -= StartTicks;
 			}
-			if( PacketTimeout < 100000000L )
+			if( ElapsedTicks < 100000000L )
 			{
 				for( i = 0;i < Length_; i++ )
 				{
@@ -555,14 +555,14 @@ namespace ComProg
 		{
 			int iToRead = 0;
 			byte[] InBuff = new byte[1];
-			long ReadTimeout = 0;
+			long ElapsedTicks = 0;
 			
-			long ReadTimeout_ = 0;
-			ReadTimeout_ = System.DateTime.Now.Ticks;
+			long StartTicks = 0;
+			StartTicks = System.DateTime.Now.Ticks;
 			
 			InBuff[0] = (byte)(0x00);
 			
-			while( ReadTimeout < 100000000L )
+			while( ElapsedTicks < 100000000L )
 			{
 				try
 				{
@@ -580,8 +580,8 @@ namespace ComProg
 					return Convert.ToString( InBuff[0] );
 				}
 				
-				ReadTimeout = System.DateTime.Now.Ticks;
-				ReadTimeout -= ReadTimeout_;
+				ElapsedTicks = System.DateTime.Now.Ticks;
+				ElapsedTicks -= StartTicks;
 			}
 			return "Read COM - ERROR";
 		}
@@ -592,11 +592,11 @@ namespace ComProg
 		/// </summary>
 		protected static string PutSerialPort( byte Data_ )
 		{
-			int  PutrayCount_ = 0;
+			int  PutRetryCount = 0;
 			byte[] OutBuff = new byte[1];
 
 			OutBuff[0] = Data_;
-			while( PutrayCount_++ < 20 )
+			while( PutRetryCount++ < 20 )
 			{
 				try
 				{

@@ -380,7 +380,7 @@ namespace ComProg
             XmlNode chipLockNode = null;
             XmlNode chipLockNode1 = null;
             XmlNodeList x1 = null;
-            string strct;
+            string itemText;
             byte volatileindex;
 
             foreach (Control c in Controls)
@@ -474,13 +474,13 @@ namespace ComProg
                                 {
                                     if (x.Attributes.GetNamedItem("Value") != null)
                                     {
-                                        strct = x.Attributes.GetNamedItem("Value").Value;
+                                        itemText = x.Attributes.GetNamedItem("Value").Value;
 
-                                        comboBox.Items.Add(strct);
+                                        comboBox.Items.Add(itemText);
 
                                         // An entry over 75 characters switches the whole box to an
                                         // 8-point font, and the change stays for later items.
-                                        if (strct.Length > 75)
+                                        if (itemText.Length > 75)
                                         {
                                             comboBox.Font = new Font(comboBox.Font.FontFamily, 8);
                                         }
@@ -668,10 +668,10 @@ namespace ComProg
         private void UpdateVolatileComboBox(XmlNode BoxXmlNode_, ComboBox VolatileBox_, byte VolatileIndex_)
         {
             XmlNodeList x1 = null;
-            byte volatileIndex;
+            byte previousIndex;
             // The previous selection is kept when the new list is long enough. Otherwise the box
             // is disabled and left out of the byte recompute.
-            volatileIndex = (byte)VolatileBox_.SelectedIndex;
+            previousIndex = (byte)VolatileBox_.SelectedIndex;
             VolatileBox_.Items.Clear();
             x1 = BoxXmlNode_.ChildNodes;
             if (x1 != null)
@@ -689,12 +689,12 @@ namespace ComProg
                             }
                         }
                     }
-                    if (VolatileBox_.Items.Count > volatileIndex)
+                    if (VolatileBox_.Items.Count > previousIndex)
                     {
                         // Setting SelectedIndex raises this box's own SelectedIndexChanged. Boxes
                         // that depend on it refresh, and the bytes are recomputed, before control
                         // returns here.
-                        VolatileBox_.SelectedIndex = volatileIndex;
+                        VolatileBox_.SelectedIndex = previousIndex;
                         VolatileBox_.Enabled = true;
                         return;
                     }

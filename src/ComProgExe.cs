@@ -1019,12 +1019,12 @@ namespace ComProg
                     ChipConnected = false;
                 }
             }
-            ChipName_Pervious = " COM Programmer: " + "Chip Signature = " + ChipSignature + " ( " + ChipName + " )";
+            string signatureLine = " COM Programmer: " + "Chip Signature = " + ChipSignature + " ( " + ChipName + " )";
             if (ProgrammerName == "I2C EEPROM")
             {
-                ChipName_Pervious += " at address " + i2cEEPROM.I2C_Address_.ToString("X2");
+                signatureLine += " at address " + i2cEEPROM.I2C_Address_.ToString("X2");
             }
-            ComProgForm.OutToTraceTextBox(ChipName_Pervious);
+            ComProgForm.OutToTraceTextBox(signatureLine);
             return err;
         }
 
@@ -1035,7 +1035,7 @@ namespace ComProg
         public static string Read_OR_Verify_Lock_Data()
         {
             byte i;
-            byte[] n;
+            byte[] lockBytes;
             string err;
 
             // A chip without lock bytes is an error here, and any stored lock data is dropped.
@@ -1045,18 +1045,18 @@ namespace ComProg
                 return " COM Programmer: Lock Data Size = 0";
             }
 
-            n = new byte[ChipLockDataSize];
+            lockBytes = new byte[ChipLockDataSize];
 
             switch (ProgrammerName)
             {
                 case "AVR":
-                    err = AtmeLISP.ReadLock(ref n);
+                    err = AtmeLISP.ReadLock(ref lockBytes);
                     break;
                 case "Boot AVR":
-                    err = AVRboot.ReadLock(ref n);
+                    err = AVRboot.ReadLock(ref lockBytes);
                     break;
                 case "PIC16":
-                    err = PIC16ISP.ReadLock(ref n);
+                    err = PIC16ISP.ReadLock(ref lockBytes);
                     break;
                 default:
                     err = "Unknown Programmer";
@@ -1067,15 +1067,15 @@ namespace ComProg
             {
                 if (ChipLockData == null)
                 {
-                    ChipLockData = n;
+                    ChipLockData = lockBytes;
                 }
                 else
                 {
                     for (i = 0; i < ChipLockDataSize; i++)
                     {
-                        if (ChipLockData[i] != n[i])
+                        if (ChipLockData[i] != lockBytes[i])
                         {
-                            err = "Lock Compare: " + ChipLockData[i].ToString("X2") + " >>> " + n[i].ToString("X2");
+                            err = "Lock Compare: " + ChipLockData[i].ToString("X2") + " >>> " + lockBytes[i].ToString("X2");
                             break;
                         }
                     }
@@ -1270,7 +1270,7 @@ namespace ComProg
         public static string Read_OR_Verify_Fuse_Data()
         {
             byte i;
-            byte[] n;
+            byte[] fuseBytes;
             string err;
 
             if (FuseDataSize == 0)
@@ -1279,18 +1279,18 @@ namespace ComProg
                 return " COM Programmer: Fuse Data Size = 0";
             }
 
-            n = new byte[FuseDataSize];
+            fuseBytes = new byte[FuseDataSize];
 
             switch (ProgrammerName)
             {
                 case "AVR":
-                    err = AtmeLISP.ReadFuse(ref n);
+                    err = AtmeLISP.ReadFuse(ref fuseBytes);
                     break;
                 case "Boot AVR":
-                    err = AVRboot.ReadFuse(ref n);
+                    err = AVRboot.ReadFuse(ref fuseBytes);
                     break;
                 case "PIC16":
-                    err = PIC16ISP.ReadFuse(ref n);
+                    err = PIC16ISP.ReadFuse(ref fuseBytes);
                     if (err == null && CalibrationDataSize != 0)
                     {
                         if (CalibrationData == null)
@@ -1309,7 +1309,7 @@ namespace ComProg
             {
                 if (FuseData == null)
                 {
-                    FuseData = n;
+                    FuseData = fuseBytes;
 
                     ElapsedTimeSet();
                     if (ProgrammerName == "Boot AVR")
@@ -1330,12 +1330,12 @@ namespace ComProg
                             // low 6 bits before the compare. Example: 0xFF becomes 0x3F.
                             if ((i & 1) != 0)
                             {
-                                n[i] &= 0x3f;
+                                fuseBytes[i] &= 0x3f;
                             }
                         }
-                        if (FuseData[i] != n[i])
+                        if (FuseData[i] != fuseBytes[i])
                         {
-                            err = "Fuse Compare: " + FuseData[i].ToString("X2") + " >>> " + n[i].ToString("X2");
+                            err = "Fuse Compare: " + FuseData[i].ToString("X2") + " >>> " + fuseBytes[i].ToString("X2");
                             break;
                         }
                     }
@@ -1371,7 +1371,7 @@ namespace ComProg
             bool[] DataVolatileFlags_ = null;
 
             string err = null,
-                   dialog = null;
+                   pathFileName = null;
 
             Offset_ = 0;
 
@@ -1428,11 +1428,11 @@ namespace ComProg
 
                         if (AutoMode)
                         {
-                            dialog = AutoLoadCode_PathFileName;
+                            pathFileName = AutoLoadCode_PathFileName;
                         }
                         else
                         {
-                            dialog = Code_PathFileName;
+                            pathFileName = Code_PathFileName;
                         }
                         break;
 
@@ -1444,11 +1444,11 @@ namespace ComProg
 
                         if (AutoMode)
                         {
-                            dialog = AutoLoadEEPROM_PathFileName;
+                            pathFileName = AutoLoadEEPROM_PathFileName;
                         }
                         else
                         {
-                            dialog = EEPROM_PathFileName;
+                            pathFileName = EEPROM_PathFileName;
                         }
                         break;
 
@@ -1576,10 +1576,10 @@ namespace ComProg
                                     ReadWriteVerifyTread_.RunWorkerAsync();
                                     SaveDataDialog_.Filter = "*.bin|*.bin|*.hex|*.hex";
 
-                                    if (dialog != null)
+                                    if (pathFileName != null)
                                     {
-                                        SaveDataDialog_.InitialDirectory = System.IO.Path.GetDirectoryName(dialog);
-                                        SaveDataDialog_.FileName = System.IO.Path.GetFileNameWithoutExtension(dialog);
+                                        SaveDataDialog_.InitialDirectory = System.IO.Path.GetDirectoryName(pathFileName);
+                                        SaveDataDialog_.FileName = System.IO.Path.GetFileNameWithoutExtension(pathFileName);
                                     }
 
                                     // Cancelling sets StopFlag, and the running worker sees it and
@@ -1592,7 +1592,7 @@ namespace ComProg
                                     }
                                     else
                                     {
-                                        dialog = SaveDataDialog_.FileName;
+                                        pathFileName = SaveDataDialog_.FileName;
                                     }
                                 }
                                 break;
@@ -1627,45 +1627,45 @@ namespace ComProg
                                 }
                                 else
                                 {
-                                    if (dialog != null)
+                                    if (pathFileName != null)
                                     {
-                                        LoadDataDialog_.FileName = System.IO.Path.GetFileName(dialog);
-                                        LoadDataDialog_.InitialDirectory = System.IO.Path.GetDirectoryName(dialog);
+                                        LoadDataDialog_.FileName = System.IO.Path.GetFileName(pathFileName);
+                                        LoadDataDialog_.InitialDirectory = System.IO.Path.GetDirectoryName(pathFileName);
                                     }
 
                                     if (AutoMode)
                                     {
-                                        if (dialog == null)
+                                        if (pathFileName == null)
                                         {
                                             if (LoadDataDialog_.ShowDialog() == DialogResult.OK)
                                             {
-                                                dialog = LoadDataDialog_.FileName;
+                                                pathFileName = LoadDataDialog_.FileName;
                                             }
                                             // Forces detection again on the next step, because the
                                             // dialog may have taken time in which the chip
                                             // changed.
                                             ChipConnected = false;
-                                            if (dialog == null)
+                                            if (pathFileName == null)
                                             {
                                                 err = " Write Cancelled ( Auto Mode )";
                                                 break;
                                             }
                                         }
-                                        if (File.Exists(dialog))
+                                        if (File.Exists(pathFileName))
                                         {
                                             try
                                             {
-                                                br = new BinaryReader( File.Open(dialog, FileMode.Open));
+                                                br = new BinaryReader( File.Open(pathFileName, FileMode.Open));
                                             }
                                             catch
                                             {
-                                                err = " File Open Error ( Auto Mode )" + System.Environment.NewLine + " " + dialog;
+                                                err = " File Open Error ( Auto Mode )" + System.Environment.NewLine + " " + pathFileName;
                                             }
                                         }
                                         else
                                         {
                                             AutoMode = false;
-                                            err = " File not Exists ( Auto Mode )" + System.Environment.NewLine + " " + dialog;
+                                            err = " File not Exists ( Auto Mode )" + System.Environment.NewLine + " " + pathFileName;
                                         }
                                     }
                                     else
@@ -1677,16 +1677,16 @@ namespace ComProg
                                         }
                                         else
                                         {
-                                            dialog = LoadDataDialog_.FileName;
-                                            if (File.Exists(dialog))
+                                            pathFileName = LoadDataDialog_.FileName;
+                                            if (File.Exists(pathFileName))
                                             {
                                                 try
                                                 {
-                                                    br = new BinaryReader(File.Open(dialog, FileMode.Open));
+                                                    br = new BinaryReader(File.Open(pathFileName, FileMode.Open));
                                                 }
                                                 catch
                                                 {
-                                                    err = " File Open Error" + System.Environment.NewLine + " " + dialog;
+                                                    err = " File Open Error" + System.Environment.NewLine + " " + pathFileName;
                                                 }
                                             }
                                         }
@@ -1718,10 +1718,10 @@ namespace ComProg
                                     }
 
                                     ComProgForm.OutToTraceTextBox(" COM Programmer: Read File:");
-                                    ComProgForm.OutToTraceTextBox(" " + dialog);
+                                    ComProgForm.OutToTraceTextBox(" " + pathFileName);
                                     try
                                     {
-                                        if (Path.GetExtension(dialog).ToLower() == ".hex")
+                                        if (Path.GetExtension(pathFileName).ToLower() == ".hex")
                                         {
                                             byte[] tmpData = new byte[n];
                                             tmpData = br.ReadBytes((int)n);
@@ -1873,11 +1873,11 @@ namespace ComProg
                                     break;
 
                                 case BackgroundWorkerCommand.ReadCode:
-                                    Code_PathFileName = dialog;
+                                    Code_PathFileName = pathFileName;
                                     break;
 
                                 case BackgroundWorkerCommand.ReadEEPROM:
-                                    EEPROM_PathFileName = dialog;
+                                    EEPROM_PathFileName = pathFileName;
                                     break;
                             }
 
@@ -1906,11 +1906,11 @@ namespace ComProg
                                             CodeDataVolatileFlags = DataVolatileFlags_;
                                             if (AutoMode)
                                             {
-                                                AutoLoadCode_PathFileName = dialog;
+                                                AutoLoadCode_PathFileName = pathFileName;
                                             }
                                             else
                                             {
-                                                Code_PathFileName = dialog;
+                                                Code_PathFileName = pathFileName;
 
                                                 ElapsedTime_ = DateTime.Now.Ticks;
                                             }
@@ -1929,11 +1929,11 @@ namespace ComProg
                                             EEPROMDataVolatileFlags = DataVolatileFlags_;
                                             if (AutoMode)
                                             {
-                                                AutoLoadEEPROM_PathFileName = dialog;
+                                                AutoLoadEEPROM_PathFileName = pathFileName;
                                             }
                                             else
                                             {
-                                                EEPROM_PathFileName = dialog;
+                                                EEPROM_PathFileName = pathFileName;
                                                 ElapsedTime_ = DateTime.Now.Ticks;
                                             }
                                         }

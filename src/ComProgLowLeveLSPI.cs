@@ -72,10 +72,10 @@ namespace ComProg
         /// </summary>
         protected static string OutClocks(int n)
         {
-            Boolean line_break_off;
+            Boolean line_break_on;
             String state_string;
             byte[] byte_OutBuffer = new byte[1];
-            byte byte_InBuffer;
+            byte sent_byte;
 
             if (ComProgExe.ProgrammerName == "PIC16")
             {
@@ -109,17 +109,17 @@ namespace ComProg
             switch (state_string)
             {
                 case "0":
-                    line_break_off = false;
+                    line_break_on = false;
                     break;
                 case "1":
-                    line_break_off = true;
+                    line_break_on = true;
                     break;
                 default:
                     return " Send Clock: " + state_string;
             }
             if (ComProgPinConfigForm.isSCK_InvertedTxD())
             {
-                if (line_break_off)
+                if (line_break_on)
                 {
                     state_string = Line_Break_State(false);
                     SPI_Delay_ms(2);
@@ -139,7 +139,7 @@ namespace ComProg
             }
 
             // The sent value is kept so the read buffer can be reused for the echo.
-            byte_InBuffer = byte_OutBuffer[0];
+            sent_byte = byte_OutBuffer[0];
 
             try
             {
@@ -152,11 +152,11 @@ namespace ComProg
             {
                 return "Read COM - ERROR";
             }
-            if (byte_OutBuffer[0] == byte_InBuffer) return n.ToString();
+            if (byte_OutBuffer[0] == sent_byte) return n.ToString();
 
             // With inverted SCK, a mismatch on the byte 0xF8 is accepted after one read. The byte
             // is counted as sent without further echo checks.
-            if (byte_InBuffer == 0xF8)
+            if (sent_byte == 0xF8)
                 if (ComProgPinConfigForm.isSCK_InvertedTxD())
                     return n.ToString();
 
@@ -168,7 +168,7 @@ namespace ComProg
             {
                 return "Read COM(1) - ERROR";
             }
-            if (byte_OutBuffer[0] == byte_InBuffer) return n.ToString();
+            if (byte_OutBuffer[0] == sent_byte) return n.ToString();
 
             try
             {
@@ -178,7 +178,7 @@ namespace ComProg
             {
                 return "Read COM(2) - ERROR";
             }
-            if (byte_OutBuffer[0] == byte_InBuffer) return n.ToString();
+            if (byte_OutBuffer[0] == sent_byte) return n.ToString();
 
             return "COM Port - Loopback Error";
         }
@@ -189,7 +189,7 @@ namespace ComProg
         /// </summary>
         protected static string SendClock()
         {
-            Boolean line_break_off = false;
+            Boolean line_break_on = false;
             string state_string;
             byte[] byte_Buffer = new byte[1];
             byte[] byte_OutBuffer = new byte[1];
@@ -216,17 +216,17 @@ namespace ComProg
             switch (state_string)
             {
                 case "0":
-                    line_break_off = false;
+                    line_break_on = false;
                     break;
                 case "1":
-                    line_break_off = true;
+                    line_break_on = true;
                     break;
                 default:
                     return " Send Clock: " + state_string;
             }
             // Releasing break with inverted SCK makes the clock edge by itself. No byte is written
             // and no echo is expected.
-            if (ComProgPinConfigForm.isSCK_InvertedTxD() && line_break_off != false)
+            if (ComProgPinConfigForm.isSCK_InvertedTxD() && line_break_on != false)
             {
                 state_string = Line_Break_State(false);
                 SPI_Delay_ms(2);
@@ -954,22 +954,22 @@ namespace ComProg
         /// </summary>
         internal static string Reset_Set_State(Reset_Level_Type Level_)
         {
-            Boolean Result;
+            Boolean line_level;
             String state_string = null;
 
             switch (Level_)
             {
                 case Reset_Level_Type.Reset_0Level:
                 case Reset_Level_Type.Reset_1Level:
-                    Result = Level_ == Reset_Level_Type.Reset_1Level ? true : false;
+                    line_level = Level_ == Reset_Level_Type.Reset_1Level ? true : false;
                     if (ComProgPinConfigForm.isReset_DTR())
-                        state_string = Line_DTR_Set_State(Result);
+                        state_string = Line_DTR_Set_State(line_level);
                     if (ComProgPinConfigForm.isReset_InvertedDTR())
-                        state_string = Line_DTR_Set_State(!Result);
+                        state_string = Line_DTR_Set_State(!line_level);
                     if (ComProgPinConfigForm.isReset_RTS())
-                        state_string = Line_RTS_Set_State(Result);
+                        state_string = Line_RTS_Set_State(line_level);
                     if (ComProgPinConfigForm.isReset_InvertedRTS())
-                        state_string = Line_RTS_Set_State(!Result);
+                        state_string = Line_RTS_Set_State(!line_level);
                     break;
                 case Reset_Level_Type.Reset_PassiveLevel:
                     if (ComProgPinConfigForm.isReset_DTR() || ComProgPinConfigForm.isReset_InvertedDTR())

@@ -24,9 +24,9 @@ namespace ComProg {
 			int k, OutBinDataLength;
 
 			int CheckSum = 0;
-			int ByteCount = 0;
+			int RecordPosition = 0;
 			int hex2bin = 0;
-			int temp32 = 0;
+			int RecordLength = 0;
 			int temp16 = 0;
 			int DataCount = 0;
 			int HexMode = 0;
@@ -41,7 +41,7 @@ namespace ComProg {
 
 				// Only positions after the colon are hex digits; mixed case is accepted because
 				// bit 5 is cleared before the letter test.
-				if ( ByteCount != 0) {
+				if ( RecordPosition != 0) {
 					
 
 
@@ -62,7 +62,7 @@ namespace ComProg {
 
 							} else {
 
-								 return ( " Hex Convert Error: " + ByteCount.ToString());
+								 return ( " Hex Convert Error: " + RecordPosition.ToString());
 
 							}
 
@@ -74,16 +74,16 @@ namespace ComProg {
 
 
 
-				switch (ByteCount) {
+				switch (RecordPosition) {
 						
 					case 0:	// : 
 
-						temp32 = 0;
+						RecordLength = 0;
 						if (inHexData_[k] != ':') {
 
 							// Any character before a colon, such as a line break, is skipped by
 							// holding the state at zero.
-							ByteCount --;
+							RecordPosition --;
 							
 						}
 						break;
@@ -92,9 +92,9 @@ namespace ComProg {
 					case 1:
 					case 2:
 
-						temp32 *= 16;
-						temp32 += hex2bin;
-						DataCount = temp32; // capture byte count
+						RecordLength *= 16;
+						RecordLength += hex2bin;
+						DataCount = RecordLength; // capture byte count
 						break;
 
 					case 3:
@@ -116,7 +116,7 @@ namespace ComProg {
 						HexMode += hex2bin; 
 						// The checksum starts with the count, type and both address bytes; data
 						// bytes and the checksum byte are added later.
-						CheckSum = temp32 + HexMode + (temp16 & 0xff) + ((temp16 >> 8) & 0xff);
+						CheckSum = RecordLength + HexMode + (temp16 & 0xff) + ((temp16 >> 8) & 0xff);
 
 						if ( HexMode == 0) {
 
@@ -128,10 +128,10 @@ namespace ComProg {
 
 						temp16 = 0;
 
-						if (temp32 == 0) {
+						if (RecordLength == 0) {
 
 							// A record with no data skips straight to the checksum digits.
-							ByteCount = 10;
+							RecordPosition = 10;
 
 						}
 
@@ -166,7 +166,7 @@ namespace ComProg {
 
 								// Only two-byte address records are accepted; their value is
 								// collected into temp16 for use at the checksum.
-								if (temp32 == 2) {
+								if (RecordLength == 2) {
 
 									temp16 *= 16;
 									temp16 += hex2bin;
@@ -189,7 +189,7 @@ namespace ComProg {
 
 
 
-						if ( ByteCount == 9) {
+						if ( RecordPosition == 9) {
 
 							// After the high digit, hex2bin holds the nibble times 16 so the
 							// checksum gets the full byte value over both digits.
@@ -207,7 +207,7 @@ namespace ComProg {
 
 								// Stepping back two positions reads the next data byte; with
 								// DataCount at zero the parser moves on to the checksum.
-								ByteCount -= 2;
+								RecordPosition -= 2;
 
 							}
 
@@ -229,13 +229,13 @@ namespace ComProg {
 							return (" Hex Convert Error: CheckSum"); // end upon record error
 						}
 
-						if (HexMode == 2 && temp32 == 2) {
+						if (HexMode == 2 && RecordLength == 2) {
 
 							// Segment record example: 1000 gives 1000 times 16, 0x10000, as the
 							// base of the data records that follow.
 							base32 = ((uint)temp16 * 16);
 
-						} else if (HexMode == 4 && temp32 == 2) {
+						} else if (HexMode == 4 && RecordLength == 2) {
 
 							// Linear record example: 0001 sets the upper half, so the next data at
 							// 0x0000 lands at 0x10000.
@@ -251,7 +251,7 @@ namespace ComProg {
 				
 						// Set to -1 so the increment below returns the state to 0, waiting for the
 						// next colon.
-						ByteCount = -1; // restart at the next record
+						RecordPosition = -1; // restart at the next record
 						break;
 
 
@@ -259,12 +259,12 @@ namespace ComProg {
 
 					default:
 
-						return (" Hex Convert Error: Mode = " + ByteCount.ToString()); // end upon error
+						return (" Hex Convert Error: Mode = " + RecordPosition.ToString()); // end upon error
 
 				}
 
 				
-				ByteCount++;
+				RecordPosition++;
 
 			}
 

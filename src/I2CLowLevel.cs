@@ -170,50 +170,50 @@ namespace ComProg
         // ------------------------
         protected static string SendByteI2C(byte DataByte)
         {
-            // addr counts bits already sent, 0..7, MSB first. It moves forward by however many
-            // bits OutClocks reports as clocked.
-            byte addr,j;
-            byte DelayByte;
+            // bit_num counts bits already sent, 0..7, MSB first. It moves forward by however
+            // many bits OutClocks reports as clocked.
+            byte bit_num,j;
+            byte clock_num_minus;
             string getStr;
 
-            for (addr = 0; addr < 8; )
+            for (bit_num = 0; bit_num < 8; )
             {
-                // DelayByte counts how many following bits match the current one, capped at 4, so
-                // one SDA setting can cover a run of equal bits.
-                DelayByte = 0;
+                // clock_num_minus counts how many following bits match the current one, capped at
+                // 4, so one SDA setting can cover a run of equal bits.
+                clock_num_minus = 0;
 
                 // Check to see whether it is worth skipping!
-                j = (byte)(addr + 1);
-                // q is the current bit, taken MSB first: bit (7-addr).
-                byte q = (byte)(DataByte >> (7 - addr) & 1);
+                j = (byte)(bit_num + 1);
+                // bit0 is the current bit, taken MSB first: bit (7-bit_num).
+                byte bit0 = (byte)(DataByte >> (7 - bit_num) & 1);
                 for (; j < 8; j++)
                 {
-                    byte q_2 =(byte) (DataByte >> (7-j) & 1);
-                    if ((q_2 ^ q) != 0) 
+                    byte bit1 =(byte) (DataByte >> (7-j) & 1);
+                    if ((bit1 ^ bit0) != 0) 
                         break;
-                    DelayByte++;
+                    clock_num_minus++;
                     // The run stops after four extra matches, so one burst sends at most 5 clocks.
-                    if (DelayByte > 3) 
+                    if (clock_num_minus > 3) 
                         break;
                 }
 
 
-                getStr = I2CSetSDA((q == 1));
+                getStr = I2CSetSDA((bit0 == 1));
                 if (getStr != null)
                 {
                     return "SendDataByte: " + getStr;
                 }
 
                 // OutClocks is asked for run+1 clocks. Its non-error reply is the count actually
-                // sent, which moves addr forward.
-                getStr = OutClocks(DelayByte + 1);
+                // sent, which moves bit_num forward.
+                getStr = OutClocks(clock_num_minus + 1);
                 if (getStr.Length > 5)
                 {
                     return "SendDataByte: " + getStr;
                 }
 
-                // If OutClocks reports 0, addr never moves and the loop does not end.
-                addr += Convert.ToByte (getStr);
+                // If OutClocks reports 0, bit_num never moves and the loop does not end.
+                bit_num += Convert.ToByte (getStr);
             }
 
 
@@ -232,7 +232,7 @@ namespace ComProg
             byte xbits = 0;
             // SDA is lowest bit:
             // Give Output, set bit0
-            string TXStr;
+            string SDAStr;
             string getStr;
 
 
@@ -253,17 +253,17 @@ namespace ComProg
 
                 // SDA is sampled before the clock pulse, so the value read is the line state
                 // before this clock.
-                TXStr = GetDataBit();
-                if (TXStr == "0" || TXStr == "1")
+                SDAStr = GetDataBit();
+                if (SDAStr == "0" || SDAStr == "1")
                 {
-                    if (TXStr == "1")
+                    if (SDAStr == "1")
                     {
                         xbits |= 1;
                     }
                 }
                 else
                 {
-                    return "Send Data Byte: " + TXStr;
+                    return "Send Data Byte: " + SDAStr;
                 }
 
                 getStr = ComProgPinConfigForm.isSCK_TxD() ? SendClock() : I2CSendBit(j != 0, false);
@@ -285,7 +285,7 @@ namespace ComProg
         protected static string I2CSendByte(byte DataByte, bool GetACK_)
         {
             int i;
-            int I2CSendByte = 0;
+            int readBits = 0;
             string getStr = null;
 
             // In TxD mode the 8 data bits go out as serial-clock bursts and only the ACK slot is
@@ -329,7 +329,7 @@ namespace ComProg
                         getStr = I2CSendBit(GetACK_, true);
                     }
                     // Get: Be assured it is Input now!
-                    I2CSendByte <<= 1;
+                    readBits <<= 1;
                     if (getStr != null)
                     {
                         if (getStr.Length > 5)
@@ -339,14 +339,14 @@ namespace ComProg
 
                         if (getStr == "1")
                         {
-                            I2CSendByte |= 0x01;
+                            readBits |= 0x01;
                         }
                     }
                 }
 
                 // In TxD mode getStr already holds the ACK result, so both paths hand back the
                 // same style of answer.
-                getStr = I2CSendByte.ToString();
+                getStr = readBits.ToString();
             }
             return getStr;
         }
@@ -550,7 +550,7 @@ namespace ComProg
         protected static string I2CSendByte_(byte I2CdataByte_, bool i2cACK_)
         {
             int i;
-            int I2CSendByte = 0;
+            int readBits = 0;
             string getStr = null;
 
 
@@ -576,14 +576,14 @@ namespace ComProg
                 }
 
                 // Get: Be assured it is Input now!
-                I2CSendByte <<= 1;
+                readBits <<= 1;
                 if (getStr == "1")
                 {
-                    I2CSendByte |= 0x01;
+                    readBits |= 0x01;
                 }
             }
 
-            return I2CSendByte.ToString();
+            return readBits.ToString();
         }
 
 

@@ -105,34 +105,34 @@ namespace ComProg
         // ------------------------
         protected static string PIC16_ISP_Get_Signature()
         {
-            string i;
+            string reply;
 
             // This 22-bit load is also used below in the configuration read and write before the
             // pointer is moved within that area.
-            i = SendDataUp32(0x1FFF80, 22);
-            if (i != null)
+            reply = SendDataUp32(0x1FFF80, 22);
+            if (reply != null)
             {
-                return ("Signature Read(1): " + i);
+                return ("Signature Read(1): " + reply);
             }
 
             PC_Location_ =LocationSelect_.IDLocation;
-            i = PIC16_ISP_Increment_Address_Six();
-            if (i != null)
+            reply = PIC16_ISP_Increment_Address_Six();
+            if (reply != null)
             {
-                return ("Signature Read: " + i);
+                return ("Signature Read: " + reply);
             }
 
-            i = PIC16_ISP_Read_Word_Increment_Address();
+            reply = PIC16_ISP_Read_Word_Increment_Address();
             // A read reply is a 5-digit decimal word. Anything longer is an error text.
-            if (i.Length > 5)
+            if (reply.Length > 5)
             {
-                return ("Signature " + i);
+                return ("Signature " + reply);
             }
 
 
 
             // The ID word is returned as 8 hex digits, for example word 1234 becomes "000004D2".
-            return (Convert.ToInt32 (i).ToString("X8"));
+            return (Convert.ToInt32 (reply).ToString("X8"));
         }
 
 
@@ -678,7 +678,7 @@ namespace ComProg
         // ------------------------
         protected static string PIC16_ISP_WriteCodeWord(ref byte[] CodeData_, uint Word_Address_, ushort CodePageSize_)
         {
-            uint uu;
+            uint codeWord;
             string errorMessage;
 
             if (CodeData_ == null)
@@ -722,16 +722,16 @@ namespace ComProg
             }
 
             // Load DataSet:
-            uu = (uint)(CodeData_[Word_Address_ + 1] << 8);
-            uu += (CodeData_[Word_Address_]);
+            codeWord = (uint)(CodeData_[Word_Address_ + 1] << 8);
+            codeWord += (CodeData_[Word_Address_]);
 
-            uu &= 0x3FFF;
-            uu <<= 1;
+            codeWord &= 0x3FFF;
+            codeWord <<= 1;
 
             // Blank words are skipped:
-            if(uu != (0x7FFF - 1))
+            if(codeWord != (0x7FFF - 1))
             {
-                errorMessage = SendDataUp32((uu << 6) + 2, 22); // Load data
+                errorMessage = SendDataUp32((codeWord << 6) + 2, 22); // Load data
                 if (errorMessage != null)
                 {
                     return ("Write Word: " + errorMessage);
@@ -754,8 +754,8 @@ namespace ComProg
                     return("Write Word(P\"): " + errorMessage);
                 }
 
-                // uu is reused as a marker. 1 means a program cycle was done.
-                uu = 1;
+                // codeWord is reused as a marker. 1 means a program cycle was done.
+                codeWord = 1;
             }
 
             PC_Location_ =LocationSelect_.WriteCodeLocation;
@@ -769,7 +769,7 @@ namespace ComProg
 
 
             // "Ok" tells the caller the word was blank and skipped. null means it was written.
-            if (uu != 1)
+            if (codeWord != 1)
             {
                 return "Ok";
             }
@@ -834,30 +834,30 @@ namespace ComProg
 
             // Special Setup Bulk Erase with Configuration Bits Protection:
 
-            string ss = PIC16_ISP_Increment_Address_Six();
-            if (ss != null)
+            string errorMessage = PIC16_ISP_Increment_Address_Six();
+            if (errorMessage != null)
             {
-                return (" Bulk Erase Setup(2): " + ss);
+                return (" Bulk Erase Setup(2): " + errorMessage);
             }
             
             // Bulk:
 
-            ss = SendDataUp32(0x06, 6);
-            if (ss != null)
+            errorMessage = SendDataUp32(0x06, 6);
+            if (errorMessage != null)
             {
-                return (" Bulk Erase Setup(3): " + ss);
+                return (" Bulk Erase Setup(3): " + errorMessage);
             }
 
-            ss = SendDataUp32(0x01, 6);
-            if (ss != null)
+            errorMessage = SendDataUp32(0x01, 6);
+            if (errorMessage != null)
             {
-                return (" Bulk Erase Setup(4): " + ss);
+                return (" Bulk Erase Setup(4): " + errorMessage);
             }
 
-            ss = SendDataUp32(0x07, 6);
-            if (ss != null)
+            errorMessage = SendDataUp32(0x07, 6);
+            if (errorMessage != null)
             {
-                return (" Bulk Erase Setup(5): " + ss);
+                return (" Bulk Erase Setup(5): " + errorMessage);
             }
 
             // End of the Bulk Erase Setup
@@ -908,10 +908,10 @@ namespace ComProg
             }
 
             Line_Level_Init_State();
-            currentChipName = SendDataUp32(0x08, 6);
-            if (currentChipName != null)
+            string errorMessage = SendDataUp32(0x08, 6);
+            if (errorMessage != null)
             {
-                return (" Begin Programming: " + currentChipName);
+                return (" Begin Programming: " + errorMessage);
             }
 
             return null;
@@ -975,10 +975,10 @@ namespace ComProg
             }
             Line_Level_Init_State();
             // Command 14 is sent from idle line levels.
-            currentChipName = SendDataUp32(14, 6);
-            if (currentChipName != null)
+            string errorMessage = SendDataUp32(14, 6);
+            if (errorMessage != null)
             {
-                return (" End Programming: " + currentChipName);
+                return (" End Programming: " + errorMessage);
             }
 
             return null;
